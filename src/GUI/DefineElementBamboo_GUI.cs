@@ -1,0 +1,49 @@
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Parameters;
+using Pug.CLI;
+using Pug.CLI.Parameters;
+using Pug.CLI.TypeHints;
+using Pug.Material_Circularity;
+using Pug.UIWidgets;
+using Pug.Utilities;
+
+namespace Pug.GUI
+{
+    /// <summary>
+    /// Bamboo unit of Define Element; it declares the inputs and outputs only.
+    /// </summary>
+    public class DefineElementBamboo_GUI : SubComponent
+    {
+        public override string name()
+        {
+            return "Bamboo";
+        }
+
+        public override string display_name()
+        {
+            return "Bamboo";
+        }
+
+        public override void registerEvaluationUnits(EvaluationUnitManager mngr)
+        {
+            EvaluationUnit unit = new EvaluationUnit(name(), display_name(), "Define Element.");
+            unit.Icon = Properties.Resources.Plugin_Symbols_222_15;
+            mngr.RegisterUnit(unit);
+            // Setup runs after the unit is registered with the manager.
+            Setup(unit);
+        }
+
+        public override void OnComponentLoaded() { }
+
+        protected void Setup(EvaluationUnit unit)
+        {
+            // The d0, d1, t0 and t1 inputs are single integers; only nodes is a list.
+            unit.RegisterInputParam(new Param_Integer(), "d0", "d0", "d0");
+            unit.RegisterInputParam(new Param_Integer(), "d1", "d1", "d1");
+            unit.RegisterInputParam(new Param_Integer(), "t0", "t0", "t0");
+            unit.RegisterInputParam(new Param_Integer(), "t1", "t1", "t1");
+            unit.RegisterInputParam(new Param_Integer(), "nodes", "nodes", "nodes", GH_ParamAccess.list);
+            unit.RegisterOutputParam(new Param_Pug(), "Element", "E", "Bamboo element.");
+        }
+    }
+}

@@ -1,0 +1,132 @@
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Types;
+using Pug.Agents;
+using Rhino.Geometry;
+using System.Collections.Generic;
+using Pug.Utilities;
+using Grasshopper.Kernel.Parameters;
+using Rhino.UI;
+using Grasshopper;
+using Pug.Components;
+using Pug.UIWidgets;
+
+using System.Windows.Forms;
+
+using NumSharp;
+using Pug;
+using Pug.Properties;
+
+namespace Pug.GUI
+{
+    public class SupervisedLearningClassification_GUI : SubComponent
+    {
+
+        /// <summary>
+        /// Kept as fields, so the agent and the accuracy history persist across solves of this
+        /// component instance.
+        /// </summary>
+        ClassificationAgent agent = new ClassificationAgent();
+        List<double> acc = new List<double>();
+        public override string name()
+        {
+            return "Classification";
+        }
+        public override string display_name()
+        {
+            return "Classification";
+        }
+        public override void registerEvaluationUnits(EvaluationUnitManager mngr)
+        {
+            EvaluationUnit unit = new EvaluationUnit(name(), display_name(), "Classification.");
+
+
+            unit.Icon = Resources.SL_Classification;
+            mngr.RegisterUnit(unit);
+            Setup(unit);
+        }
+
+        public override void OnComponentLoaded()
+        {
+
+        }
+
+        protected void Setup(EvaluationUnit unit)
+        {
+
+            // Input indices are fixed by registration order: run 0, X 1, Y 2, Labels 3, Hidden 4,
+            // ANN 5, Path 6, Batch 7, Epochs 8, Validation split 9.
+            unit.RegisterInputParam(new Param_Boolean(), "run", "run", "run", GH_ParamAccess.item);
+            unit.RegisterInputParam(new Param_Pug(), "X", "X", "Input training data tensors.", GH_ParamAccess.item);
+            unit.RegisterInputParam(new Param_Pug(), "Y", "Y", "Tensor with labels of training data.", GH_ParamAccess.item);
+            unit.RegisterInputParam(new Param_String(), "Labels", "L", "Define labels.", GH_ParamAccess.list);
+            unit.RegisterInputParam(new Param_Integer(), "Hidden", "H", "Size of hidden layers", GH_ParamAccess.list);
+
+            // Hidden can be left empty, so its list may arrive with no items.
+            unit.Inputs[4].Parameter.Optional = true;
+
+
+
+            unit.RegisterOutputParam(new Param_Pug(), "Agent", "Agent", "Agent with trained Neural Network.");
+            unit.RegisterOutputParam(new Param_Number(), "Accuracy", "Acc", "Accuracy history throughout training process.");
+
+            // ANN is registered after the outputs and becomes input 5.
+            unit.RegisterInputParam(new Param_Pug(), "ANN", "ANN", "Explicitly defined Neural Network.", GH_ParamAccess.item);
+
+
+            unit.Inputs[5].Parameter.Optional = true;
+
+            GH_ExtendableMenu menu = new GH_ExtendableMenu(0, "Extendable Menu");
+            menu.Name = "Explicit ANN";
+            List<int> menuIndexes = new List<int>();
+            menuIndexes.Add(5);
+
+            // Both the ANN and Save menus start expanded, while Hyperparameters starts collapsed.
+            menu.Expand();
+            unit.AddMenu(menu);
+            foreach (int i in menuIndexes)
+            {
+                menu.RegisterInputPlug(unit.Inputs[i]);
+            }
+
+            unit.RegisterInputParam(new Param_FilePath(), "Path", "Path", "Directory Path to save neural network weights", GH_ParamAccess.item);
+
+            unit.Inputs[6].Parameter.Optional = true;
+
+            GH_ExtendableMenu menux = new GH_ExtendableMenu(0, "Extendable Menu");
+            menux.Name = "Save";
+            menux.Expand();
+            unit.AddMenu(menux);
+            foreach (int i in new int[] { 6 })
+            {
+                menux.RegisterInputPlug(unit.Inputs[i]);
+            }
+
+
+            // Defaults: a batch of 10, 2 epochs and a validation split of 0.2, which holds back 20
+            // of every 100 samples.
+            unit.RegisterInputParam(new Param_Integer(), "Batch Size", "Batch", "Batch size.", GH_ParamAccess.item, new GH_Integer(10));
+            unit.RegisterInputParam(new Param_Integer(), "Epochs", "Epochs", "Epochs in training process.", GH_ParamAccess.item, new GH_Integer(2));
+            unit.RegisterInputParam(new Param_Number(), "Validation split", "Val", "Way to predict the fit of a model to a hypothetical testing set when an explicit testing set is not available.", GH_ParamAccess.item, new GH_Number(0.2));
+
+
+            // Indices 7 to 9 must stay Batch, Epochs and Validation split for the Hyperparameters
+            // menu below.
+            unit.Inputs[7].Parameter.Optional = true;
+            unit.Inputs[8].Parameter.Optional = true;
+            unit.Inputs[9].Parameter.Optional = true;
+
+            GH_ExtendableMenu menu2 = new GH_ExtendableMenu(1, "Extendable Menu");
+            menu2.Name = "Hyperparameters";
+            menu2.Collapse();
+            unit.AddMenu(menu2);
+            foreach (int i in new int[] { 7, 8, 9 })
+            {
+                menu2.RegisterInputPlug(unit.Inputs[i]);
+            }
+
+
+
+        }
+
+    }
+}

@@ -1,0 +1,47 @@
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Parameters;
+using Pug.CLI;
+using Pug.Material_Circularity;
+using Pug.UIWidgets;
+using Pug.Utilities;
+
+namespace Pug.GUI
+{
+    /// <summary>
+    /// Bamboo unit of Valid Elements; it takes the stock and the s, s0 and s1 lists.
+    /// </summary>
+    public class ValidElementsBamboo_GUI : SubComponent
+    {
+        public override string name()
+        {
+            return "Bamboo";
+        }
+
+        public override string display_name()
+        {
+            return "Bamboo";
+        }
+
+        public override void registerEvaluationUnits(EvaluationUnitManager mngr)
+        {
+            EvaluationUnit unit = new EvaluationUnit(name(), display_name(), "Valid Elements.");
+            unit.Icon = Properties.Resources.Plugin_Symbols_222_13;
+            mngr.RegisterUnit(unit);
+            Setup(unit);
+        }
+
+        public override void OnComponentLoaded() { }
+
+        protected void Setup(EvaluationUnit unit)
+        {
+            unit.RegisterInputParam(new Param_Pug(), "Stock", "S", "Stock of building elements.");
+            // The s, s0 and s1 inputs are integer lists, not single items.
+            unit.RegisterInputParam(new Param_Integer(), "s", "s", "s", GH_ParamAccess.list);
+            unit.RegisterInputParam(new Param_Integer(), "s0", "s0", "s0", GH_ParamAccess.list);
+            unit.RegisterInputParam(new Param_Integer(), "s1", "s1", "s1", GH_ParamAccess.list);
+            unit.RegisterOutputParam(new Param_Integer(), "Elements", "N", "Possible bamboo elements.");
+            // Besides the candidate indices, the built member is returned for later stock updates.
+            unit.RegisterOutputParam(new Param_Pug(), "Member", "M", "Bamboo member.");
+        }
+    }
+}

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Parameters;
+using Pug.CLI;
+using Pug.Material_Circularity;
+using Pug.UIWidgets;
+using Pug.Utilities;
+
+namespace Pug.GUI
+{
+    /// <summary>
+    /// Steel unit of Valid Elements; it also enumerates every feasible assignment of stock elements
+    /// to members.
+    /// </summary>
+    public class ValidElementsSteel_GUI : SubComponent
+    {
+        private readonly object Runtimemessage;
+
+        public override string name()
+        {
+            return "Steel";
+        }
+
+        public override string display_name()
+        {
+            return "Steel";
+        }
+
+        public override void registerEvaluationUnits(EvaluationUnitManager mngr)
+        {
+            EvaluationUnit unit = new EvaluationUnit(name(), display_name(), "Valid Elements.");
+            unit.Icon = Properties.Resources.Plugin_Symbols_222_10;
+            mngr.RegisterUnit(unit);
+            Setup(unit);
+        }
+
+        public override void OnComponentLoaded() { }
+
+        protected void Setup(EvaluationUnit unit)
+        {
+            unit.RegisterInputParam(new Param_Line(), "Lines", "L", "Member lines of the structure.", GH_ParamAccess.list);
+            unit.RegisterInputParam(new Param_Integer(), "Min Cross Sections", "CS", "Minimum cross section index for each member.", GH_ParamAccess.list);
+            unit.RegisterInputParam(new Param_Pug(), "Stock", "S", "Stock of available structural elements.");
+            unit.RegisterOutputParam(new Param_Integer(), "Cross Sections", "CS", "Cross Sections from the material stock.");
+            unit.RegisterOutputParam(new Param_Number(), "Weight", "W", "Minimum cross section index for each member.");
+        }
+
+        /// <summary>
+        /// Returns each complete assignment (an element index per member, in member order) with its
+        /// total relative weight.
+        /// </summary>
+        public Dictionary<List<int>, double> GenerateSolutions(List<Member_Steel> members, Stock_Steel stock)
+        {
+            // Keys are fresh list instances, so lookups by an equal list will not find them.
+            Dictionary<List<int>, double> elements = new Dictionary<List<int>, double>();
+            int member_index = 0;
+            // Members' ElementID is overwritten during the search; after it returns they hold the
+            // last assignment tried.
+            GetValidElements(member_index, members.Count, ref elements, members, stock);
+
+            return elements;
+        }
+
+        /// <summary>
+        /// Depth-first search: each level fixes one member, and the stock is modified in place and
+        /// restored after every branch.
+        /// </summary>
+        void GetValidElements(int member_index, int members_count, ref Dictionary<List<int>, double> dictionary_elements, List<Member_Steel> members, Stock_Steel stock)
+        {
+            // If all members are compared, then we can close the recursive functions
+            if (member_index == members_count)
+            {
+                List<int> combnation = new List<int>();
+                // Total relative weight is the sum of length times the element's relative weight,
+                // e.g. 2.0*5 + 3.0*4 = 22.
+                double total_rw = 0;
+                // All results are stored in dictionary_elements
+                foreach (var member in members)
+                {
+                    combnation.Add(member.ElementID);
+                    total_rw += member.Length * stock.Elements[member.ElementID].RelativeWeight;
+                }
+
+                // If any member has no fitting element, no key is ever added and the dictionary
+                // stays empty.
+                dictionary_elements.Add(combnation, total_rw);
+
+                return;
+            }
+
+            List<int> elements_sizes = new List<int>();
+            // Else we look for combinations for current member
+            for (int i = 0; i < stock.Elements.Count; i++)
+            {
+                // An element fits if it has enough remaining length and its cross-section index in
+                // CroSecs is at least the member's minimum.
+                if (members[member_index].Length <= stock.Elements[i].AvailableLength
+                    && members[member_index].CS <= stock.CroSecs.IndexOf(stock.Elements[i].CroSec))
+                {
+                    elements_sizes.Add(i);
+                }
+            }
+
+            foreach (var elemt in elements_sizes)
+            {
+                // Saved so the length can be restored once this branch is done, letting sibling
+                // branches see the original stock.
+                double Current_member_AvailableLength = stock.Elements[elemt].AvailableLength;
+
+                members[member_index].ElementID = elemt;
+                // Using the length first lets later members share the same element only with what
+                // remains.
+                stock.Elements[elemt].Use(members[member_index].Length);
+
+                // Here the amount of used length changes
+
+                GetValidElements(member_index + 1, members_count, ref dictionary_elements, members, stock);
+                // Restore must follow the recursive call; without it the lengths used would carry
+                // into the next candidate.
+                stock.Elements[elemt].AvailableLength = Current_member_AvailableLength;
+            }
+        }
+    }
+}
