@@ -8,7 +8,6 @@ using Tensorflow;
 using Tensorflow.NumPy;
 using Tensorflow.Keras;
 using Tensorflow.Keras.Engine;
-using Pug.Utilities.Converters;
 using static Tensorflow.Binding;
 using static Tensorflow.KerasApi;
 using Tensor = Pug.Neural_Networks.Tensor;
@@ -93,11 +92,11 @@ namespace Pug.Agents
             {
                 // Each hidden layer takes its input from the layer added just before it, which is
                 // at index i because the input layer sits at index 0.
-                NeuralNetwork.Layers.Add(new DenseLayer(NeuralNetwork.Layers[i].ID, hidden_units[i], net: null, activity: keras.activations.Relu));
+                NeuralNetwork.Layers.Add(new DenseLayer(NeuralNetwork.Layers[i].ID, hidden_units[i], upstream_layyers: null, activation: keras.activations.Relu));
             }
 
             //Output layer
-            NeuralNetwork.Layers.Add(new DenseLayer(NeuralNetwork.Layers[hidden_units.Count].ID, outputSize: 1));
+            NeuralNetwork.Layers.Add(new DenseLayer(NeuralNetwork.Layers[hidden_units.Count].ID, size: 1));
 
 
             //Layer Connections

@@ -1,4 +1,3 @@
-using Pug.Components;
 using Pug.Utilities;
 using System;
 using Grasshopper;
@@ -11,8 +10,6 @@ using Grasshopper.Kernel.Parameters;
 using NumSharp;
 using static Pug.Environments.CartPoleEnv;
 using Rhino;
-using Grasshopper.Kernel.Types.Transforms;
-using Gym.Collections;
 using Pug;
 using Pug.UIWidgets;
 using Pug.Environments;

@@ -1,5 +1,3 @@
-using Pug.Objects;
-using Pug.Components;
 using Pug.Utilities;
 using Pug;
 using System;
@@ -11,7 +9,6 @@ using Grasshopper.Kernel.Parameters;
 using NumSharp;
 using static Pug.Environments.CartPoleEnv;
 using Rhino;
-using Grasshopper.Kernel.Types.Transforms;
 using Pug.UIWidgets;
 using Pug.Environments;
 using Pug.Properties;

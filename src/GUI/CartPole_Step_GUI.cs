@@ -1,4 +1,3 @@
-using Pug.Components;
 using Pug.Utilities;
 using Grasshopper;
 using Grasshopper.Kernel;
@@ -8,9 +7,7 @@ using System;
 using System.Collections.Generic;
 using Grasshopper.Kernel.Parameters;
 using Pug.UIWidgets;
-using Gym.Collections;
 using NumSharp;
-using GH_IO.Types;
 using Pug.Environments;
 using Pug.Properties;
 

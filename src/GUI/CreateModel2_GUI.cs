@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Grasshopper.GUI;
 using Grasshopper.Kernel;
 using GH_IO.Serialization;
 
@@ -16,13 +15,11 @@ using static Tensorflow.Keras.Layers.LayersApi;
 
 using Rhino.Geometry;
 using Layer = Pug.Neural_Networks.Layer;
-using NN = Pug.Neural_Networks.NN;
 using Pug.Neural_Networks;
 using Grasshopper.Kernel.Parameters;
 using System.Drawing;
 using Grasshopper.Kernel.Types;
 using Pug.Utilities;
-using Eto.Drawing;
 
 namespace Pug.GUI
 {

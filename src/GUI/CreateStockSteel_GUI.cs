@@ -1,7 +1,5 @@
 using Grasshopper;
 using Grasshopper.Kernel;
-using Pug.Components;
-using Pug.Objects;
 using Pug.UIWidgets;
 using Pug;
 using Grasshopper.Kernel.Parameters;

@@ -1,8 +1,5 @@
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
-using Pug.CLI;
-using Pug.CLI.Parameters;
-using Pug.CLI.TypeHints;
 using Pug.Material_Circularity;
 using Pug.UIWidgets;
 using Pug.Utilities;

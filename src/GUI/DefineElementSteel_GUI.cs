@@ -1,7 +1,5 @@
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
-using Pug.CLI;
-using Pug.CLI.Parameters;
 using Pug.Material_Circularity;
 using Pug.UIWidgets;
 using Pug.Utilities;

@@ -1,7 +1,6 @@
 using System;
 
 using Grasshopper;
-using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;

@@ -4,7 +4,6 @@ using Grasshopper.Kernel.Types;
 using Pug.UIWidgets;
 using Pug.Utilities;
 using Layer = Pug.Neural_Networks.Layer;
-using NN = Pug.Neural_Networks.NN;
 using Rhino.Geometry;
 using System.Drawing;
 using Pug.Neural_Networks;

@@ -7,7 +7,6 @@ using Pug.UIWidgets;
 using Pug.Utilities;
 
 using Layer = Pug.Neural_Networks.Layer;
-using NN = Pug.Neural_Networks.NN;
 
 using static Tensorflow.Binding;
 using static Tensorflow.KerasApi;

@@ -1,8 +1,6 @@
 using System.Runtime.InteropServices;
-using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
-using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
 using Pug.Neural_Networks;
 using Pug.UIWidgets;

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
-using Grasshopper.Properties;
 using System.Windows.Forms;
-using Grasshopper.GUI.Canvas;
 
 
 namespace Pug.GUI

@@ -4,9 +4,7 @@ using Pug.Agents;
 using Rhino.Geometry;
 using Pug.Utilities;
 using Grasshopper.Kernel.Parameters;
-using Rhino.UI;
 using Grasshopper;
-using Pug.Components;
 using Pug.UIWidgets;
 
 

@@ -4,11 +4,9 @@ using Pug.Agents;
 using Rhino.Geometry;
 using Pug.Utilities;
 using Grasshopper.Kernel.Parameters;
-using Rhino.UI;
 using Pug.Properties;
 
 using Grasshopper;
-using Pug.Components;
 using Pug.UIWidgets;
 
 

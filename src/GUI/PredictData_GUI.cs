@@ -5,7 +5,6 @@ using System;
 
 using System.Collections.Generic;
 using Grasshopper;
-using Pug.Components;
 using Pug.UIWidgets;
 using System.Drawing.Drawing2D;
 using Grasshopper.Kernel.Types;

@@ -5,9 +5,7 @@ using Rhino.Geometry;
 using System.Collections.Generic;
 using Pug.Utilities;
 using Grasshopper.Kernel.Parameters;
-using Rhino.UI;
 using Grasshopper;
-using Pug.Components;
 using Pug.UIWidgets;
 
 using System.Windows.Forms;

@@ -9,7 +9,6 @@ using Pug.UIWidgets;
 using System.Drawing.Drawing2D;
 using Grasshopper.Kernel.Types;
 using NumSharp;
-using Pug.Components;
 using Pug.Utilities;
 
 namespace Pug.GUI

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
-using Pug.CLI;
 using Pug.Material_Circularity;
 using Pug.UIWidgets;
 using Pug.Utilities;

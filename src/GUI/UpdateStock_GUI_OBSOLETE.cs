@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 
-using Pug.Circularity;
 using Pug.UIWidgets;
 using Pug.Utilities;
 

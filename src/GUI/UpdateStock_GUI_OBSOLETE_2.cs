@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Grasshopper.Kernel;
 
-using Pug.Circularity;
 using Pug.UIWidgets;
 using Pug.Utilities;
 

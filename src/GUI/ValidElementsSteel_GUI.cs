@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
-using Pug.CLI;
 using Pug.Material_Circularity;
 using Pug.UIWidgets;
 using Pug.Utilities;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Pug.Utilities;
-using Pug.Geometry;
 
 namespace Pug.Material_Circularity
 {

@@ -78,7 +78,7 @@ namespace Pug.Neural_Networks
         /// </summary>
         public void CopyWeights( ANN other )
         {
-            var proj_id = new PugRH8Info().Id;
+            var proj_id = new Pug().Id;
             var pug_dir = Path.GetDirectoryName(Grasshopper.Instances.ComponentServer.FindAssembly(proj_id).Location);
 
             // The file sits beside the plugin assembly under a fixed name, and every call
@@ -131,14 +131,14 @@ namespace Pug.Neural_Networks
             Dictionary<string, int> layer_indexes = initialize_indexes();
 
             
-            List<Tensorflow.Tensor> tensors = new List<Tensor>();
+            List<Tensorflow.Tensor> tensors = new List<Tensorflow.Tensor>();
 
             foreach (var layer in Layers)
             {
                 tensors.Add(layer.ToKeras(tensors,Layers, ref layer_indexes ));
             }
 
-            List<Tensor> inputs = new List<Tensor>();
+            List<Tensorflow.Tensor> inputs = new List<Tensorflow.Tensor>();
             // The input and output indexes point into Layers, which works because tensors matches
             // Layers index for index.
             foreach (var input_layer_id in input_layer_indexes)
@@ -146,7 +146,7 @@ namespace Pug.Neural_Networks
                 inputs.Add(tensors[input_layer_id]);
             }
 
-            List<Tensor> outputs = new List<Tensor>();
+            List<Tensorflow.Tensor> outputs = new List<Tensorflow.Tensor>();
             foreach (var input_output_id in output_layer_indexes)
             {
                 outputs.Add(tensors[input_output_id]);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using Tensorflow.Keras.Layers;
-using Tensorflow.Keras.ArgsDefinition;
 using Tensorflow;
 using Tensorflow.Keras;
 using Pug.Properties;
@@ -38,7 +37,7 @@ namespace Pug.Neural_Networks
             id = Guid.NewGuid();
         }
 
-        public override Tensorflow.Tensor ToKeras(List<Tensor> tensors, List<Layer> layers, ref Dictionary<string, int> layer_indexes)
+        public override Tensorflow.Tensor ToKeras(List<Tensorflow.Tensor> tensors, List<Layer> layers, ref Dictionary<string, int> layer_indexes)
         {
             // If Parent is not in the list, FindIndex returns -1 and the tensors lookup throws.
             int parent_index = layers.FindIndex(x => x.ID == Parent);
@@ -93,7 +92,7 @@ namespace Pug.Neural_Networks
             id = Guid.NewGuid();
         }
 
-        public override Tensorflow.Tensor ToKeras(List<Tensor> tensors,List<Layer>layers, ref Dictionary<string, int>layer_indexes)
+        public override Tensorflow.Tensor ToKeras(List<Tensorflow.Tensor> tensors,List<Layer>layers, ref Dictionary<string, int>layer_indexes)
         {
             int parent_index = layers.FindIndex(x => x.ID == Parent);
 
@@ -190,7 +189,7 @@ namespace Pug.Neural_Networks
             id = Guid.NewGuid();
         }
 
-        public override Tensorflow.Tensor ToKeras(List<Tensor> tensors, List<Layer> layers, ref Dictionary<string, int> layer_indexes)
+        public override Tensorflow.Tensor ToKeras(List<Tensorflow.Tensor> tensors, List<Layer> layers, ref Dictionary<string, int> layer_indexes)
         {
             int parent_index = layers.FindIndex(x => x.ID == Parent);
 
@@ -276,7 +275,7 @@ namespace Pug.Neural_Networks
         /// Unlike the other layers, this call builds the layer and applies it to the parent tensor
         /// in one step.
         /// </summary>
-        public override Tensorflow.Tensor ToKeras(List<Tensor> tensors, List<Layer> layers, ref Dictionary<string, int> layer_indexes)
+        public override Tensorflow.Tensor ToKeras(List<Tensorflow.Tensor> tensors, List<Layer> layers, ref Dictionary<string, int> layer_indexes)
         {
             int parent_index = layers.FindIndex(x => x.ID == Parent);
             var dense = keras.layers.dense(tensors[parent_index], Size, Activation, use_bias: true, KernelInitializer, BiasInitializer,name:GenerateName(ref layer_indexes));
@@ -313,7 +312,7 @@ namespace Pug.Neural_Networks
             id = Guid.NewGuid();
         }
 
-        public override Tensorflow.Tensor ToKeras(List<Tensor> tensors, List<Layer> layers, ref Dictionary<string, int> layer_indexes)
+        public override Tensorflow.Tensor ToKeras(List<Tensorflow.Tensor> tensors, List<Layer> layers, ref Dictionary<string, int> layer_indexes)
         {
             int parent_index = layers.FindIndex(x => x.ID == Parent);
             // Rate is the fraction of inputs zeroed during training. For example, 0.25 drops a
@@ -347,7 +346,7 @@ namespace Pug.Neural_Networks
             id = Guid.NewGuid();
         }
 
-        public override Tensorflow.Tensor ToKeras(List<Tensor> tensors, List<Layer> layers, ref Dictionary<string, int> layer_indexes)
+        public override Tensorflow.Tensor ToKeras(List<Tensorflow.Tensor> tensors, List<Layer> layers, ref Dictionary<string, int> layer_indexes)
         {
             int parent_index = layers.FindIndex(x => x.ID == Parent);
 

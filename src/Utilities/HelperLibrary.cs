@@ -1,4 +1,3 @@
-using Pug.Geometry;
 
 using System;
 using System.Collections.Generic;
