@@ -7,7 +7,7 @@ namespace Pug
     /// <summary>
     /// Grasshopper finds this GH_AssemblyInfo subclass to read the plugin's metadata.
     /// </summary>
-    public class Pug : GH_AssemblyInfo
+    public class PugRH8Info : GH_AssemblyInfo
     {
         public override string Name => "Pug";
 

@@ -188,7 +188,7 @@ namespace Pug.Agents
             // that got a batch, then the counter restarts.
             if (target_update_counter >= UpdateTargetEvery)
             {
-                Guid assembly_guid = new Pug().Id;
+                Guid assembly_guid = new PugRH8Info().Id;
                 // Weights move through a file next to the plug-in assembly, overwritten on each
                 // refresh.
                 string model_weight_path = Path.GetDirectoryName(Instances.ComponentServer.FindAssembly(assembly_guid).Location) + "\\" + ModelName + "_weights";

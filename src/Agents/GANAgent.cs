@@ -375,7 +375,7 @@ namespace Pug.Agents
 
         public override void Load(string file_path)
         {
-            TrainedGeneratorModels = new IModel[1];
+            TrainedGeneratorModels = new IModel[] { Generator.Model };
             TrainedGeneratorModels[0].load_weights(file_path);
         }
 

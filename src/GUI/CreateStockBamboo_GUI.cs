@@ -1,7 +1,11 @@
+using System.Collections.Generic;
+using System.Linq;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Pug.UIWidgets;
 using Pug.Properties;
+using Pug.Material_Circularity;
+using Pug.Utilities;
 
 
 namespace Pug.GUI
@@ -45,5 +49,17 @@ namespace Pug.GUI
         }
 
 
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            List<GH_Pug> culms = new List<GH_Pug>();
+            if (!DA.GetDataList(0, culms) || culms.Any(x => !(x?.Value is Culm)))
+            {
+                msg = "Elements must be bamboo culms. ";
+                return;
+            }
+            DA.SetData(0, new Stock_Bamboo(culms.Select(x => (Culm)x.Value).ToList()));
+        }
     }
 }

@@ -1,9 +1,13 @@
+using System.Collections.Generic;
+using System.Linq;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Pug.UIWidgets;
 using Pug;
 using Grasshopper.Kernel.Parameters;
 using Pug.Properties;
+using Pug.Material_Circularity;
+using Pug.Utilities;
 
 namespace Pug.GUI
 {
@@ -47,5 +51,24 @@ namespace Pug.GUI
         }
 
 
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            List<GH_Pug> elements = new List<GH_Pug>();
+            if (!DA.GetDataList(0, elements) || elements.Any(x => !(x?.Value is Element_Steel)))
+            {
+                msg = "Elements must be steel elements. ";
+                return;
+            }
+            Stock_Steel stock = new Stock_Steel(elements.Select(x => (Element_Steel)x.Value).ToList());
+            DA.SetData(0, stock);
+            if (stock.CroSecs == null)
+            {
+                msg = "A cross section has two different relative weights, so the cross sections can't be sorted. ";
+                return;
+            }
+            DA.SetDataList(1, stock.CroSecs);
+        }
     }
 }

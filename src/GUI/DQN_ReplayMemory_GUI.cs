@@ -139,7 +139,7 @@ namespace Pug.GUI
                 double discount_factor = 0.99; DA.GetData(12, ref discount_factor);
                 agent.Discount = discount_factor;
                 agent.UpdateTargetEvery = update_target_every;
-                agent.ReplayMemory = new ReplayMemory(batch_size, max_size, min_size);
+                agent.ReplayMemory = new ReplayMemory(min_size, max_size, batch_size);
                 agent.New = false;
             } else if(agent.ReplayMemory == null)
             {

@@ -126,7 +126,7 @@ namespace Pug.GUI
                 DA.GetData(10, ref batch);
                 int max = 10000;
                 DA.GetData(12, ref max);
-                agent.ReplayMemory = new ReplayMemory_OLD(batch, max, min);
+                agent.ReplayMemory = new ReplayMemory_OLD(min, max, batch);
                 agent.New = false;
             }
             else if (agent.ReplayMemory == null || agent == null)

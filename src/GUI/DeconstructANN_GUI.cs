@@ -6,6 +6,7 @@ using Pug;
 
 using Pug.Neural_Networks;
 using Pug.Agents;
+using Pug.Utilities;
 using System.Linq;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Pug.Material_Circularity;
@@ -41,6 +42,25 @@ namespace Pug.GUI
             unit.RegisterInputParam(new Param_Integer(), "t1", "t1", "t1");
             unit.RegisterInputParam(new Param_Integer(), "nodes", "nodes", "nodes", GH_ParamAccess.list);
             unit.RegisterOutputParam(new Param_Pug(), "Element", "E", "Bamboo element.");
+        }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            int d0 = 0, d1 = 0, t0 = 0, t1 = 0;
+            List<int> nodes = new List<int>();
+            if (!DA.GetData(0, ref d0) || !DA.GetData(1, ref d1) || !DA.GetData(2, ref t0) || !DA.GetData(3, ref t1))
+            {
+                msg = "Check d0, d1, t0 and t1. ";
+                return;
+            }
+            if (!DA.GetDataList(4, nodes) || nodes.Count < 2)
+            {
+                msg = "A culm needs at least two nodes. ";
+                return;
+            }
+            DA.SetData(0, new Culm(d0, d1, t0, t1, nodes));
         }
     }
 }

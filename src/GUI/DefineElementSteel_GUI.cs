@@ -43,5 +43,28 @@ namespace Pug.GUI
             unit.Inputs[3].Parameter.Optional = true;
             unit.RegisterOutputParam(new Param_Pug(), "Element", "E", "Steel element.");
         }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            string crosec = "";
+            string material = "";
+            double length = 0;
+            double weight = 0;
+            if (!DA.GetData(0, ref crosec) || !DA.GetData(1, ref material) || !DA.GetData(2, ref length))
+            {
+                msg = "Check cross section, material and length. ";
+                return;
+            }
+            if (DA.GetData(3, ref weight))
+            {
+                DA.SetData(0, new Element_Steel(material, crosec, length, weight));
+            }
+            else
+            {
+                DA.SetData(0, new Element_Steel(material, crosec, length));
+            }
+        }
     }
 }

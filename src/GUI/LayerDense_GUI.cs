@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
@@ -117,6 +118,48 @@ namespace Pug.GUI
             // Initializers menu.
             for (int i = 3; i <= 6; i++)
                 menu2.RegisterInputPlug(unit.Inputs[i]);
+        }
+
+        /// <summary>
+        /// Activator and initializer integers must lie in their enums; missing initializer values
+        /// take the defaults Layer.GetInitializersDefaultValues states.
+        /// </summary>
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            GH_Pug parent_goo = new GH_Pug();
+            int size = 0;
+            int activator = 0;
+            int kernel_initializer = 0;
+            int bias_initializer = 0;
+            List<double> kernel_values = new List<double>();
+            List<double> bias_values = new List<double>();
+
+            if (!DA.GetData(0, ref parent_goo) || !(parent_goo.Value is Layer parent))
+            {
+                msg = "Parent is not a layer. ";
+                return;
+            }
+            if (!DA.GetData(1, ref size) || size <= 0)
+            {
+                msg = "Check size. ";
+                return;
+            }
+            DA.GetData(2, ref activator);
+            DA.GetData(3, ref kernel_initializer);
+            DA.GetDataList(4, kernel_values);
+            DA.GetData(5, ref bias_initializer);
+            DA.GetDataList(6, bias_values);
+            if (!Enum.IsDefined(typeof(ActivationType), activator) || !Enum.IsDefined(typeof(InitializerType), kernel_initializer) || !Enum.IsDefined(typeof(InitializerType), bias_initializer))
+            {
+                msg = "Check activator and initializers. ";
+                return;
+            }
+
+            DA.SetData(0, new DenseLayer(parent.ID, size, new List<Layer>(parent.UpstreamLayers) { parent },
+                Layer.GetActivation((ActivationType)activator), (ActivationType)activator,
+                Layer.GetInitializer((InitializerType)kernel_initializer, kernel_values), Layer.GetInitializer((InitializerType)bias_initializer, bias_values)));
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
@@ -60,6 +61,26 @@ namespace Pug.GUI
             unit.Inputs[1].Parameter.Optional = true;
 
             unit.RegisterOutputParam(new Param_Pug(), "Layer", "L", "Dense Layer");
+        }
+
+        /// <summary>
+        /// The rate is 0.5 when empty.
+        /// </summary>
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            GH_Pug parent_goo = new GH_Pug();
+            double rate = 0.5;
+
+            if (!DA.GetData(0, ref parent_goo) || !(parent_goo.Value is Layer parent))
+            {
+                msg = "Parent is not a layer. ";
+                return;
+            }
+            DA.GetData(1, ref rate);
+
+            DA.SetData(0, new DropuotLayer(parent.ID, rate, new List<Layer>(parent.UpstreamLayers) { parent }));
         }
     }
 }

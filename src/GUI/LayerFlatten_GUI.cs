@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
@@ -51,6 +52,21 @@ namespace Pug.GUI
             GH_ParamAccess.item);
 
             unit.RegisterOutputParam(new Param_Pug(), "Layer", "L", "Dense Layer");
+        }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            GH_Pug parent_goo = new GH_Pug();
+
+            if (!DA.GetData(0, ref parent_goo) || !(parent_goo.Value is Layer parent))
+            {
+                msg = "Parent is not a layer. ";
+                return;
+            }
+
+            DA.SetData(0, new FlattenLayer(parent.ID, new List<Layer>(parent.UpstreamLayers) { parent }));
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
@@ -52,6 +54,24 @@ namespace Pug.GUI
             GH_ParamAccess.list);
 
             unit.RegisterOutputParam(new Param_Pug(), "Layer", "L", "Input Layer");
+        }
+
+        /// <summary>
+        /// Every entry of the shape must be positive.
+        /// </summary>
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            List<int> shape = new List<int>();
+
+            if (!DA.GetDataList(0, shape) || shape.Count == 0 || shape.Any(x => x <= 0))
+            {
+                msg = "Check input shape. ";
+                return;
+            }
+
+            DA.SetData(0, new InputLayer(shape));
         }
     }
 }

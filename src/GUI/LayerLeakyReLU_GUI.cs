@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
@@ -56,6 +57,23 @@ namespace Pug.GUI
                 GH_ParamAccess.item, new GH_Number(0.3));
 
             unit.RegisterOutputParam(new Param_Pug(), "Layer", "L", "Dense Layer");
+        }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            GH_Pug parent_goo = new GH_Pug();
+            double alpha = 0.3;
+
+            if (!DA.GetData(0, ref parent_goo) || !(parent_goo.Value is Layer parent))
+            {
+                msg = "Parent is not a layer. ";
+                return;
+            }
+            DA.GetData(1, ref alpha);
+
+            DA.SetData(0, new LeakyReLULayer(parent.ID, alpha, new List<Layer>(parent.UpstreamLayers) { parent }));
         }
     }
 }

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
@@ -64,6 +67,38 @@ namespace Pug.GUI
             unit.Inputs[3].Parameter.Optional = true;
 
             unit.RegisterOutputParam(new Param_Pug(), "Layer", "L", "Dense Layer");
+        }
+
+        /// <summary>
+        /// Pool size and stride entries must be positive; padding is valid when empty.
+        /// </summary>
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            GH_Pug parent_goo = new GH_Pug();
+            List<int> pool_size = new List<int>();
+            List<int> strides = new List<int>();
+            int padding = 0;
+
+            if (!DA.GetData(0, ref parent_goo) || !(parent_goo.Value is Layer parent))
+            {
+                msg = "Parent is not a layer. ";
+                return;
+            }
+            if (!DA.GetDataList(1, pool_size) || !DA.GetDataList(2, strides) || pool_size.Any(x => x <= 0) || strides.Any(x => x <= 0))
+            {
+                msg = "Check pool size and stride. ";
+                return;
+            }
+            DA.GetData(3, ref padding);
+            if (!Enum.IsDefined(typeof(PaddingType), padding))
+            {
+                msg = "Check padding. ";
+                return;
+            }
+
+            DA.SetData(0, new MaxPooling2DLayer(parent.ID, pool_size, strides, Conv2DLayer.GetPadding((PaddingType)padding), new List<Layer>(parent.UpstreamLayers) { parent }));
         }
     }
 }

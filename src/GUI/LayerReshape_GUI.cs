@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
@@ -57,6 +59,30 @@ namespace Pug.GUI
             GH_ParamAccess.list);
 
             unit.RegisterOutputParam(new Param_Pug(), "Layer", "L", "Input Layer");
+        }
+
+        /// <summary>
+        /// Every entry of the target shape must be positive.
+        /// </summary>
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            GH_Pug parent_goo = new GH_Pug();
+            List<int> shape = new List<int>();
+
+            if (!DA.GetData(0, ref parent_goo) || !(parent_goo.Value is Layer parent))
+            {
+                msg = "Parent is not a layer. ";
+                return;
+            }
+            if (!DA.GetDataList(1, shape) || shape.Count == 0 || shape.Any(x => x <= 0))
+            {
+                msg = "Check input shape. ";
+                return;
+            }
+
+            DA.SetData(0, new ReshapeLayer(parent.ID, shape, new List<Layer>(parent.UpstreamLayers) { parent }));
         }
     }
 }

@@ -60,6 +60,7 @@ namespace Pug.GUI
             subcomponents_.Add(new LayerInput_GUI());
             subcomponents_.Add(new LayerDense_GUI());
             subcomponents_.Add(new LayerConv2D_GUI());
+            subcomponents_.Add(new LayerConv2DTranspose_GUI());
             subcomponents_.Add(new LayerMaxPooling2D_GUI());
             subcomponents_.Add(new LayerFlatten_GUI());
             subcomponents_.Add(new LayerDropout_GUI());

@@ -12,6 +12,9 @@ using NumSharp;
 using System.Drawing;
 using Pug;
 using Pug.Properties;
+using Pug.Neural_Networks;
+using Grasshopper.Kernel.Data;
+using System.Collections.Generic;
 
 namespace Pug.GUI
 {
@@ -70,6 +73,53 @@ namespace Pug.GUI
             }
 
 
+        }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+
+            GH_Pug ipa = new GH_Pug();
+            DA.GetData(0, ref ipa);
+            ClassificationAgent agent = ipa.Value as ClassificationAgent;
+            if (agent == null)
+            {
+                msg = "Input agent is not a classification agent. ";
+                return;
+            }
+            GH_Pug ipx = new GH_Pug();
+            DA.GetData(1, ref ipx);
+            Tensor x = ipx.Value as Tensor;
+            if (x == null)
+            {
+                msg = "Input tensor is null. ";
+                return;
+            }
+
+            string path = "";
+            if (DA.GetData(2, ref path))
+                agent.Load(path);
+
+            // One row of label probabilities per sample.
+            float[] probabilities = agent.Predict(x).ToArray<float>();
+            int n = agent.Labels.Count;
+            List<string> y_pred = new List<string>();
+            GH_Structure<GH_Number> prob = new GH_Structure<GH_Number>();
+            for (int i = 0; i < probabilities.Length / n; i++)
+            {
+                int best = 0;
+                for (int j = 0; j < n; j++)
+                {
+                    prob.Append(new GH_Number(probabilities[i * n + j]), new GH_Path(i));
+                    if (probabilities[i * n + j] > probabilities[i * n + best])
+                        best = j;
+                }
+                y_pred.Add(agent.Labels[best]);
+            }
+
+            DA.SetDataList(0, y_pred);
+            DA.SetDataTree(1, prob);
         }
 
 

@@ -5,6 +5,8 @@ using Rhino.Geometry;
 using Pug.Utilities;
 using Grasshopper.Kernel.Parameters;
 using Pug.Properties;
+using Pug.Neural_Networks;
+using System.Linq;
 
 using Grasshopper;
 using Pug.UIWidgets;
@@ -70,6 +72,36 @@ namespace Pug.GUI
                 menu4.RegisterInputPlug(unit.Inputs[i]);
             }
 
+        }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+
+            GH_Pug ipa = new GH_Pug();
+            DA.GetData(0, ref ipa);
+            RegressionAgent agent = ipa.Value as RegressionAgent;
+            if (agent == null)
+            {
+                msg = "Input agent is not a regression agent. ";
+                return;
+            }
+            GH_Pug ipx = new GH_Pug();
+            DA.GetData(1, ref ipx);
+            Tensor x = ipx.Value as Tensor;
+            if (x == null)
+            {
+                msg = "Input tensor is null. ";
+                return;
+            }
+
+            string path = "";
+            if (DA.GetData(2, ref path))
+                agent.Load(path);
+
+            // One predicted value a sample.
+            DA.SetDataList(0, agent.Predict(x).ToArray<float>().Select(v => (double)v));
         }
 
     }

@@ -13,6 +13,7 @@ using System.Windows.Forms;
 using NumSharp;
 using Pug;
 using Pug.Properties;
+using Pug.Neural_Networks;
 
 namespace Pug.GUI
 {
@@ -124,6 +125,67 @@ namespace Pug.GUI
 
 
 
+        }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+
+            bool run = false;
+            DA.GetData(0, ref run);
+            GH_Pug ipx = new GH_Pug();
+            GH_Pug ipy = new GH_Pug();
+            DA.GetData(1, ref ipx);
+            DA.GetData(2, ref ipy);
+            Tensor x = ipx.Value as Tensor;
+            Tensor y = ipy.Value as Tensor;
+            if (x == null || y == null)
+            {
+                msg = "Input tensor is null. ";
+                return;
+            }
+            List<string> labels = new List<string>();
+            DA.GetDataList(3, labels);
+            List<int> hidden = new List<int>();
+            DA.GetDataList(4, hidden);
+
+            // An explicit ANN replaces the network built from Hidden.
+            GH_Pug ipann = new GH_Pug();
+            if (DA.GetData(5, ref ipann) && ipann.Value is ANN ann)
+            {
+                if (!agent.CreateAgent(ann, labels, x, out msg))
+                {
+                    level = GH_RuntimeMessageLevel.Error;
+                    return;
+                }
+            }
+            else
+            {
+                agent.CreateAgent(x.GetSize(), labels, hidden);
+            }
+
+            if (run)
+            {
+                var x_train = x.Array;
+                if (agent.NeuralNetwork.ImplicitNetwork)
+                    x_train = x_train.reshape((x.BatchDim, x.GetSize()));
+                int batch_size = 10;
+                DA.GetData(7, ref batch_size);
+                int epochs = 2;
+                DA.GetData(8, ref epochs);
+                double validation_split = 0.2;
+                DA.GetData(9, ref validation_split);
+                acc = agent.Train(x_train, y.Array, batch_size, epochs, (float)validation_split);
+
+                string path = "";
+                if (DA.GetData(6, ref path))
+                    agent.Save(path);
+            }
+
+            // A copy, so later training doesn't change the agent that downstream components hold.
+            DA.SetData(0, new ClassificationAgent(agent));
+            DA.SetDataList(1, acc);
         }
 
     }

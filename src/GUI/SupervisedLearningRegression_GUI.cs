@@ -12,6 +12,7 @@ using System.Windows.Forms;
 using NumSharp;
 using Pug;
 using Pug.Properties;
+using Pug.Neural_Networks;
 
 namespace Pug.GUI
 {
@@ -114,6 +115,65 @@ namespace Pug.GUI
                 menu2.RegisterInputPlug(unit.Inputs[i]);
             }
 
+        }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+
+            bool run = false;
+            DA.GetData(0, ref run);
+            GH_Pug ipx = new GH_Pug();
+            GH_Pug ipy = new GH_Pug();
+            DA.GetData(1, ref ipx);
+            DA.GetData(2, ref ipy);
+            Tensor x = ipx.Value as Tensor;
+            Tensor y = ipy.Value as Tensor;
+            if (x == null || y == null)
+            {
+                msg = "Input tensor is null. ";
+                return;
+            }
+            List<int> hidden = new List<int>();
+            DA.GetDataList(3, hidden);
+
+            // An explicit ANN replaces the network built from Hidden.
+            GH_Pug ipann = new GH_Pug();
+            if (DA.GetData(4, ref ipann) && ipann.Value is ANN ann)
+            {
+                if (!agent.CreateAgent(ann, x, out msg))
+                {
+                    level = GH_RuntimeMessageLevel.Error;
+                    return;
+                }
+            }
+            else
+            {
+                agent.CreateAgent(x.GetSize(), hidden);
+            }
+
+            if (run)
+            {
+                var x_train = x.Array;
+                if (agent.NeuralNetwork.ImplicitNetwork)
+                    x_train = x_train.reshape((x.BatchDim, x.GetSize()));
+                int batch_size = 10;
+                DA.GetData(6, ref batch_size);
+                int epochs = 2;
+                DA.GetData(7, ref epochs);
+                double validation_split = 0.2;
+                DA.GetData(8, ref validation_split);
+                mae = agent.Train(x_train, y.Array, batch_size, epochs, (float)validation_split);
+
+                string path = "";
+                if (DA.GetData(5, ref path))
+                    agent.Save(path);
+            }
+
+            // A copy, so later training doesn't change the agent that downstream components hold.
+            DA.SetData(0, new RegressionAgent(agent));
+            DA.SetDataList(1, mae);
         }
 
     }

@@ -1,14 +1,47 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
+using Pug.Neural_Networks;
 using Pug.UIWidgets;
+using Pug.Utilities;
 
 
 namespace Pug.GUI
 {
     /////////////////////
     // 0. SubComponents
+
+    /// <summary>
+    /// The solve the four operations share: a new float tensor of the input's shape and batch,
+    /// each element combined with the value; the input tensor is left unchanged.
+    /// </summary>
+    internal static class TensorOperation
+    {
+        public static void Solve(IGH_DataAccess DA, Func<float, float, float> operation, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            GH_Pug input = new GH_Pug();
+            double value = 0;
+
+            if (!DA.GetData(0, ref input) || !(input.Value is Tensor tensor))
+            {
+                msg = "Input tensor is null. ";
+                return;
+            }
+            if (!DA.GetData(1, ref value))
+            {
+                msg = "Check input values. ";
+                return;
+            }
+
+            // Byte tensors, such as the data sets' images, give a float tensor too.
+            float[] values = tensor.Type == typeof(byte) ? tensor.Array.ToByteArray().Select(x => (float)x).ToArray() : tensor.Array.ToArray<float>();
+            DA.SetData(0, new Tensor(values.Select(x => operation(x, (float)value)).ToList(), tensor.Shape));
+        }
+    }
 
     public class TensorOperationsAddition_GUI : SubComponent
     {
@@ -43,6 +76,11 @@ namespace Pug.GUI
             unit.RegisterOutputParam(new Param_Pug(), "Tensor", "T", "Tensor");
         }
 
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            TensorOperation.Solve(DA, (x, v) => x + v, out msg, out level);
+        }
+
     }
 
     public class TensorOperationsDivision_GUI : SubComponent
@@ -72,6 +110,11 @@ namespace Pug.GUI
             unit.RegisterInputParam(new Param_Pug(), "Tensor", "T", "Tensor");
             unit.RegisterInputParam(new Param_Number(), "Values", "Val", "Values to operate with the input tensor.");
             unit.RegisterOutputParam(new Param_Pug(), "Tensor", "T", "Tensor");
+        }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            TensorOperation.Solve(DA, (x, v) => x / v, out msg, out level);
         }
 
     }
@@ -105,6 +148,11 @@ namespace Pug.GUI
             unit.RegisterOutputParam(new Param_Pug(), "Tensor", "T", "Tensor");
         }
 
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            TensorOperation.Solve(DA, (x, v) => x * v, out msg, out level);
+        }
+
     }
 
     public class TensorOperationsSubstraction_GUI : SubComponent
@@ -134,6 +182,11 @@ namespace Pug.GUI
             unit.RegisterInputParam(new Param_Pug(), "Tensor", "T", "Tensor");
             unit.RegisterInputParam(new Param_Number(), "Values", "Val", "Values to operate with the input tensor.");
             unit.RegisterOutputParam(new Param_Pug(), "Tensor", "T", "Tensor");
+        }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            TensorOperation.Solve(DA, (x, v) => x - v, out msg, out level);
         }
 
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Grasshopper.Kernel;
 using System.Drawing;
 using System.Linq;
+using Pug.MCTS;
 
 namespace Pug.GUI
 {

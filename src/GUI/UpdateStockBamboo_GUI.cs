@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
@@ -43,6 +44,35 @@ namespace Pug.GUI
             unit.RegisterOutputParam(new Param_Pug(), "Stock", "S", "Updated stock.");
             // The reward output is intended as feedback for the tree search.
             unit.RegisterOutputParam(new Param_Number(), "Reward", "R", "Reward for that particular action.");
+        }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            GH_Pug gh_stock = null;
+            List<GH_Pug> gh_members = new List<GH_Pug>();
+            List<int> indices = new List<int>();
+            if (!DA.GetData(0, ref gh_stock) || !(gh_stock?.Value is Stock_Bamboo stock)
+                || !DA.GetDataList(1, gh_members) || gh_members.Any(x => !(x?.Value is Member)) || !DA.GetDataList(2, indices)
+                || gh_members.Count != indices.Count || indices.Any(i => i < 0 || i >= stock.Culms.Count))
+            {
+                msg = "Check the bamboo stock and give one valid culm index per member. ";
+                return;
+            }
+            // Stock_Bamboo copies the culms, so the input stock stays as it was.
+            Stock_Bamboo updated = new Stock_Bamboo(stock.Culms);
+            double available = indices.Distinct().Sum(i => updated.Culms[i].Available.Sum(x => x.Length));
+            for (int i = 0; i < indices.Count; i++)
+            {
+                if (!updated.Culms[indices[i]].Cut((Member)gh_members[i].Value))
+                {
+                    msg = $"Culm {indices[i]} has no place for member {i}. ";
+                    return;
+                }
+            }
+            DA.SetData(0, updated);
+            DA.SetData(1, gh_members.Sum(x => ((Member)x.Value).Length) / available);
         }
     }
 }

@@ -53,5 +53,30 @@ namespace Pug.GUI
             unit.RegisterOutputParam(new Param_Pug(), "Stock", "S", "Updated stock.");
             unit.RegisterOutputParam(new Param_Number(), "Reward", "R", "Reward for that particular action.");
         }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            GH_Pug gh_stock = null;
+            GH_Pug gh_member = null;
+            int index = 0;
+            if (!DA.GetData(0, ref gh_stock) || !(gh_stock?.Value is Stock_Bamboo stock) || !DA.GetData(1, ref gh_member)
+                || !(gh_member?.Value is Member member) || !DA.GetData(2, ref index) || index < 0 || index >= stock.Culms.Count)
+            {
+                msg = "Check the bamboo stock, the member and the culm index. ";
+                return;
+            }
+            // Stock_Bamboo copies the culms, so the input stock stays as it was.
+            Stock_Bamboo updated = new Stock_Bamboo(stock.Culms);
+            double available = updated.Culms[index].Available.Sum(x => x.Length);
+            if (!updated.Culms[index].Cut(member))
+            {
+                msg = $"Culm {index} has no place for the member. ";
+                return;
+            }
+            DA.SetData(0, updated);
+            DA.SetData(1, member.Length / available);
+        }
     }
 }

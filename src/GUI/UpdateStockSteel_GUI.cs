@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
@@ -44,6 +45,35 @@ namespace Pug.GUI
             unit.RegisterOutputParam(new Param_Pug(), "Stock", "S", "Updated stock.");
             // The reward for the chosen assignment is returned beside the updated stock.
             unit.RegisterOutputParam(new Param_Number(), "Reward", "R", "Reward for that particular action.");
+        }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            GH_Pug gh_stock = null;
+            List<double> lengths = new List<double>();
+            List<int> indices = new List<int>();
+            if (!DA.GetData(0, ref gh_stock) || !(gh_stock?.Value is Stock_Steel stock)
+                || !DA.GetDataList(1, lengths) || !DA.GetDataList(2, indices)
+                || lengths.Count != indices.Count || indices.Any(i => i < 0 || i >= stock.Elements.Count))
+            {
+                msg = "Check the steel stock and give one valid element index per member length. ";
+                return;
+            }
+            // New elements with the same values, so the input stock stays as it was.
+            Stock_Steel updated = new Stock_Steel(stock.Elements.Select(e => new Element_Steel(e.Material, e.CroSec, e.InitialLength, e.RelativeWeight) { AvailableLength = e.AvailableLength }).ToList());
+            double available = indices.Distinct().Sum(i => updated.Elements[i].AvailableLength);
+            for (int i = 0; i < lengths.Count; i++)
+            {
+                if (!updated.Elements[indices[i]].Use(lengths[i]))
+                {
+                    msg = $"Element {indices[i]} is too short for member {i}. ";
+                    return;
+                }
+            }
+            DA.SetData(0, updated);
+            DA.SetData(1, lengths.Sum() / available);
         }
     }
 }

@@ -46,5 +46,16 @@ namespace Pug.GUI
             unit.Inputs[0].Parameter.Optional = true;
             unit.RegisterOutputParam(new Param_Pug(), "null", "null", "null.");
         }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            GH_Pug placeholder = null;
+            if (DA.GetData(0, ref placeholder))
+            {
+                DA.SetData(0, placeholder);
+            }
+        }
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Pug.Material_Circularity;
@@ -41,6 +43,30 @@ namespace Pug.GUI
             unit.RegisterOutputParam(new Param_Integer(), "Elements", "N", "Possible bamboo elements.");
             // Besides the candidate indices, the built member is returned for later stock updates.
             unit.RegisterOutputParam(new Param_Pug(), "Member", "M", "Bamboo member.");
+        }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            GH_Pug gh_stock = null;
+            List<int> s = new List<int>();
+            List<int> s0 = new List<int>();
+            List<int> s1 = new List<int>();
+            if (!DA.GetData(0, ref gh_stock) || !(gh_stock?.Value is Stock_Bamboo stock)
+                || !DA.GetDataList(1, s) || !DA.GetDataList(2, s0) || !DA.GetDataList(3, s1))
+            {
+                msg = "Check the bamboo stock and s, s0 and s1. ";
+                return;
+            }
+            if (s.Count != s0.Count || s.Count != s1.Count)
+            {
+                msg = "s, s0 and s1 must have the same length. ";
+                return;
+            }
+            Member member = new Member(0, s, s0, s1);
+            DA.SetDataList(0, Enumerable.Range(0, stock.Culms.Count).Where(i => stock.Culms[i].Check(member).Count > 0));
+            DA.SetData(1, member);
         }
     }
 }

@@ -121,5 +121,35 @@ namespace Pug.GUI
                 stock.Elements[elemt].AvailableLength = Current_member_AvailableLength;
             }
         }
+
+        public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            msg = "";
+            level = GH_RuntimeMessageLevel.Warning;
+            List<Rhino.Geometry.Line> lines = new List<Rhino.Geometry.Line>();
+            List<int> min_crosecs = new List<int>();
+            GH_Pug gh_stock = null;
+            if (!DA.GetDataList(0, lines) || !DA.GetDataList(1, min_crosecs) || !DA.GetData(2, ref gh_stock)
+                || !(gh_stock?.Value is Stock_Steel stock) || stock.CroSecs == null)
+            {
+                msg = "Check lines, minimum cross sections and a steel stock with sorted cross sections. ";
+                return;
+            }
+            if (lines.Count != min_crosecs.Count)
+            {
+                msg = "Each line needs one minimum cross section. ";
+                return;
+            }
+            List<Member_Steel> members = lines.Select((line, i) => new Member_Steel(i, min_crosecs[i], line.Length)).ToList();
+            Dictionary<List<int>, double> solutions = GenerateSolutions(members, stock);
+            if (solutions.Count == 0)
+            {
+                msg = "No assignment of stock elements fits these members. ";
+                return;
+            }
+            KeyValuePair<List<int>, double> best = solutions.OrderBy(x => x.Value).First();
+            DA.SetDataList(0, best.Key);
+            DA.SetData(1, best.Value);
+        }
     }
 }

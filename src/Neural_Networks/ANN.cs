@@ -78,7 +78,7 @@ namespace Pug.Neural_Networks
         /// </summary>
         public void CopyWeights( ANN other )
         {
-            var proj_id = new Pug().Id;
+            var proj_id = new PugRH8Info().Id;
             var pug_dir = Path.GetDirectoryName(Grasshopper.Instances.ComponentServer.FindAssembly(proj_id).Location);
 
             // The file sits beside the plugin assembly under a fixed name, and every call
