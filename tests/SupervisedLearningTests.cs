@@ -29,25 +29,26 @@ namespace Pug.Tests
             var labels = new List<float>();
             for (int i = 0; i < n; i++)
             {
-                x.Add(centres[i % 3, 0] + (float)random.NextDouble() - 0.5f);
-                x.Add(centres[i % 3, 1] + (float)random.NextDouble() - 0.5f);
+                for (int j = 0; j < 2; j++)
+                    x.Add(centres[i % 3, j] + (float)random.NextDouble() - 0.5f);
                 labels.Add(i % 3);
             }
             y = new Tensor(labels, new List<int> { 1 });
             return new Tensor(x, new List<int> { 2 });
         }
 
-        // Inputs given as name, value pairs (an array for a list).
+        // Inputs given as name, value pairs (an array for a list; null: left empty).
         static T With<T>(T component, object[] inputs) where T : GH_Component
         {
             for (int i = 0; i < inputs.Length; i += 2)
-                Host.Set(component, inputs[i], inputs[i + 1] is Array list ? list.Cast<object>().ToArray() : new[] { inputs[i + 1] });
+                if (inputs[i + 1] != null)
+                    Host.Set(component, inputs[i], inputs[i + 1] is Array list ? list.Cast<object>().ToArray() : new[] { inputs[i + 1] });
             return component;
         }
 
         static GH_Component Agent(string unit, params object[] inputs) => With(Host.Place<SupervisedLearning_GUI>(unit), inputs);
 
-        internal static string Solve(GH_Component component, SubComponent unit)
+        static string Solve(GH_Component component, SubComponent unit)
         {
             unit.SolveInstance(Host.Access(component), out string msg, out _);
             return msg;
@@ -55,7 +56,7 @@ namespace Pug.Tests
 
         static GH_Component Predict(object agent, object x, string unit = "Classification", string path = null)
         {
-            var predict = With(Host.Place<PredictData_GUI>(unit), path == null ? new[] { "Agent", agent, "X", x } : new[] { "Agent", agent, "X", x, "Path", path });
+            var predict = With(Host.Place<PredictData_GUI>(unit), new[] { "Agent", agent, "X", x, "Path", path });
             predict.ComputeData();
             return predict;
         }
@@ -85,9 +86,7 @@ namespace Pug.Tests
         {
             var x = Points(60, 1, out Tensor y);
             var sl = Agent("Classification", "run", true, "X", x, "Y", y, "Labels", Abc,
-                "Hidden", 8, "Batch Size", 4, "Epochs", 60);
-            if (path != null)
-                Host.Set(sl, "Path", path);
+                "Hidden", 8, "Batch Size", 4, "Epochs", 60, "Path", path);
             Assert.Equal("", Solve(sl, unit ?? new SupervisedLearningClassification_GUI()));
             agent = (ClassificationAgent)Host.Out(sl, 0).Single();
             return sl;

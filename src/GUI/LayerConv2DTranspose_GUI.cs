@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
@@ -112,58 +110,9 @@ namespace Pug.GUI
             }
         }
 
-        /// <summary>
-        /// Empty kernel and stride lists stay null (5x5 and 1x1); padding is valid when empty.
-        /// Integers of padding, activator and initializers must lie in their enums.
-        /// </summary>
         public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
         {
-            msg = "";
-            level = GH_RuntimeMessageLevel.Warning;
-            GH_Pug parent_goo = new GH_Pug();
-            int filters = 0;
-            List<int> kernel_size = new List<int>();
-            List<int> strides = new List<int>();
-            int padding = 0;
-            int activator = 0;
-            int kernel_initializer = 0;
-            int bias_initializer = 0;
-            List<double> kernel_values = new List<double>();
-            List<double> bias_values = new List<double>();
-
-            if (!DA.GetData(0, ref parent_goo) || !(parent_goo.Value is Layer parent))
-            {
-                msg = "Parent is not a layer. ";
-                return;
-            }
-            if (!DA.GetData(1, ref filters) || filters <= 0)
-            {
-                msg = "Check filters. ";
-                return;
-            }
-            DA.GetDataList(2, kernel_size);
-            DA.GetDataList(3, strides);
-            if (kernel_size.Any(x => x <= 0) || strides.Any(x => x <= 0))
-            {
-                msg = "Check kernel and stride. ";
-                return;
-            }
-            DA.GetData(4, ref padding);
-            DA.GetData(5, ref activator);
-            DA.GetData(6, ref kernel_initializer);
-            DA.GetDataList(7, kernel_values);
-            DA.GetData(8, ref bias_initializer);
-            DA.GetDataList(9, bias_values);
-            if (!Enum.IsDefined(typeof(PaddingType), padding) || !Enum.IsDefined(typeof(ActivationType), activator) || !Enum.IsDefined(typeof(InitializerType), kernel_initializer) || !Enum.IsDefined(typeof(InitializerType), bias_initializer))
-            {
-                msg = "Check padding, activator and initializers. ";
-                return;
-            }
-
-            DA.SetData(0, new Conv2DTransposeLayer(parent.ID, filters, kernel_size.Count == 0 ? null : kernel_size, strides.Count == 0 ? null : strides,
-                Conv2DTransposeLayer.GetPadding((PaddingType)padding), new List<Layer>(parent.UpstreamLayers) { parent },
-                Layer.GetActivation((ActivationType)activator), (ActivationType)activator,
-                Layer.GetInitializer((InitializerType)kernel_initializer, kernel_values), Layer.GetInitializer((InitializerType)bias_initializer, bias_values)));
+            LayerConv2D_GUI.Solve(DA, out msg, out level, true);
         }
     }
 }

@@ -145,11 +145,17 @@ namespace Pug.GUI
                 menu2.RegisterInputPlug(unit.Inputs[i]);
         }
 
-        /// <summary>
-        /// Empty kernel and stride lists stay null (5x5 and 1x1); padding is valid when empty.
-        /// Integers of padding, activator and initializers must lie in their enums.
-        /// </summary>
         public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
+        {
+            Solve(DA, out msg, out level, false);
+        }
+
+        /// <summary>
+        /// Reads the inputs both convolution units register alike and outputs a Conv2D layer, or a
+        /// Conv2DTranspose layer when transpose is true. Empty kernel and stride lists stay null
+        /// (5x5 and 1x1); padding is valid when empty.
+        /// </summary>
+        internal static void Solve(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level, bool transpose)
         {
             msg = "";
             level = GH_RuntimeMessageLevel.Warning;
@@ -158,11 +164,6 @@ namespace Pug.GUI
             List<int> kernel_size = new List<int>();
             List<int> strides = new List<int>();
             int padding = 0;
-            int activator = 0;
-            int kernel_initializer = 0;
-            int bias_initializer = 0;
-            List<double> kernel_values = new List<double>();
-            List<double> bias_values = new List<double>();
 
             if (!DA.GetData(0, ref parent_goo) || !(parent_goo.Value is Layer parent))
             {
@@ -182,21 +183,22 @@ namespace Pug.GUI
                 return;
             }
             DA.GetData(4, ref padding);
-            DA.GetData(5, ref activator);
-            DA.GetData(6, ref kernel_initializer);
-            DA.GetDataList(7, kernel_values);
-            DA.GetData(8, ref bias_initializer);
-            DA.GetDataList(9, bias_values);
-            if (!Enum.IsDefined(typeof(PaddingType), padding) || !Enum.IsDefined(typeof(ActivationType), activator) || !Enum.IsDefined(typeof(InitializerType), kernel_initializer) || !Enum.IsDefined(typeof(InitializerType), bias_initializer))
+            if (!LayerDense_GUI.GetActivationAndInitializers(DA, 5, out var activator, out var kernel_initializer, out var bias_initializer)
+                || !Enum.IsDefined(typeof(PaddingType), padding))
             {
                 msg = "Check padding, activator and initializers. ";
                 return;
             }
 
-            DA.SetData(0, new Conv2DLayer(parent.ID, filters, kernel_size.Count == 0 ? null : kernel_size, strides.Count == 0 ? null : strides,
-                Conv2DLayer.GetPadding((PaddingType)padding), new List<Layer>(parent.UpstreamLayers) { parent },
-                Layer.GetActivation((ActivationType)activator), (ActivationType)activator,
-                Layer.GetInitializer((InitializerType)kernel_initializer, kernel_values), Layer.GetInitializer((InitializerType)bias_initializer, bias_values)));
+            var kernel = kernel_size.Count == 0 ? null : kernel_size;
+            var stride = strides.Count == 0 ? null : strides;
+            var upstream = new List<Layer>(parent.UpstreamLayers) { parent };
+            if (transpose)
+                DA.SetData(0, new Conv2DTransposeLayer(parent.ID, filters, kernel, stride, Conv2DTransposeLayer.GetPadding((PaddingType)padding),
+                    upstream, Layer.GetActivation(activator), activator, kernel_initializer, bias_initializer));
+            else
+                DA.SetData(0, new Conv2DLayer(parent.ID, filters, kernel, stride, Conv2DLayer.GetPadding((PaddingType)padding),
+                    upstream, Layer.GetActivation(activator), activator, kernel_initializer, bias_initializer));
         }
     }
 }

@@ -7,6 +7,7 @@ using Grasshopper.Kernel.Types;
 using Pug.Neural_Networks;
 using Pug.UIWidgets;
 using Pug.Utilities;
+using Tensorflow;
 
 namespace Pug.GUI
 {
@@ -120,21 +121,12 @@ namespace Pug.GUI
                 menu2.RegisterInputPlug(unit.Inputs[i]);
         }
 
-        /// <summary>
-        /// Activator and initializer integers must lie in their enums; missing initializer values
-        /// take the defaults Layer.GetInitializersDefaultValues states.
-        /// </summary>
         public override void SolveInstance(IGH_DataAccess DA, out string msg, out GH_RuntimeMessageLevel level)
         {
             msg = "";
             level = GH_RuntimeMessageLevel.Warning;
             GH_Pug parent_goo = new GH_Pug();
             int size = 0;
-            int activator = 0;
-            int kernel_initializer = 0;
-            int bias_initializer = 0;
-            List<double> kernel_values = new List<double>();
-            List<double> bias_values = new List<double>();
 
             if (!DA.GetData(0, ref parent_goo) || !(parent_goo.Value is Layer parent))
             {
@@ -146,20 +138,37 @@ namespace Pug.GUI
                 msg = "Check size. ";
                 return;
             }
-            DA.GetData(2, ref activator);
-            DA.GetData(3, ref kernel_initializer);
-            DA.GetDataList(4, kernel_values);
-            DA.GetData(5, ref bias_initializer);
-            DA.GetDataList(6, bias_values);
-            if (!Enum.IsDefined(typeof(ActivationType), activator) || !Enum.IsDefined(typeof(InitializerType), kernel_initializer) || !Enum.IsDefined(typeof(InitializerType), bias_initializer))
+            if (!GetActivationAndInitializers(DA, 2, out var activator, out var kernel_initializer, out var bias_initializer))
             {
                 msg = "Check activator and initializers. ";
                 return;
             }
 
             DA.SetData(0, new DenseLayer(parent.ID, size, new List<Layer>(parent.UpstreamLayers) { parent },
-                Layer.GetActivation((ActivationType)activator), (ActivationType)activator,
-                Layer.GetInitializer((InitializerType)kernel_initializer, kernel_values), Layer.GetInitializer((InitializerType)bias_initializer, bias_values)));
+                Layer.GetActivation(activator), activator, kernel_initializer, bias_initializer));
+        }
+
+        /// <summary>
+        /// Reads the activator at index i, then the kernel and bias initializers, each followed by
+        /// its values; false when an integer lies outside its enum. Missing values take the
+        /// defaults Layer.GetInitializersDefaultValues states.
+        /// </summary>
+        internal static bool GetActivationAndInitializers(IGH_DataAccess DA, int i, out ActivationType activator,
+            out IInitializer kernel_initializer, out IInitializer bias_initializer)
+        {
+            int activator_index = 0, kernel_index = 0, bias_index = 0;
+            List<double> kernel_values = new List<double>();
+            List<double> bias_values = new List<double>();
+            DA.GetData(i, ref activator_index);
+            DA.GetData(i + 1, ref kernel_index);
+            DA.GetDataList(i + 2, kernel_values);
+            DA.GetData(i + 3, ref bias_index);
+            DA.GetDataList(i + 4, bias_values);
+            activator = (ActivationType)activator_index;
+            kernel_initializer = Layer.GetInitializer((InitializerType)kernel_index, kernel_values);
+            bias_initializer = Layer.GetInitializer((InitializerType)bias_index, bias_values);
+            return Enum.IsDefined(typeof(ActivationType), activator_index) && Enum.IsDefined(typeof(InitializerType), kernel_index)
+                && Enum.IsDefined(typeof(InitializerType), bias_index);
         }
     }
 }
