@@ -80,26 +80,8 @@ namespace Pug.GUI
             msg = "";
             level = GH_RuntimeMessageLevel.Warning;
 
-            GH_Pug ipa = new GH_Pug();
-            DA.GetData(0, ref ipa);
-            ClassificationAgent agent = ipa.Value as ClassificationAgent;
-            if (agent == null)
-            {
-                msg = "Input agent is not a classification agent. ";
+            if (!GetInputs(DA, "classification", out ClassificationAgent agent, out Tensor x, out msg))
                 return;
-            }
-            GH_Pug ipx = new GH_Pug();
-            DA.GetData(1, ref ipx);
-            Tensor x = ipx.Value as Tensor;
-            if (x == null)
-            {
-                msg = "Input tensor is null. ";
-                return;
-            }
-
-            string path = "";
-            if (DA.GetData(2, ref path))
-                agent.Load(path);
 
             // One row of label probabilities per sample.
             float[] probabilities = agent.Predict(x).ToArray<float>();
@@ -122,6 +104,34 @@ namespace Pug.GUI
             DA.SetDataTree(1, prob);
         }
 
+        /// <summary>
+        /// Reads the agent and the X tensor at inputs 0 and 1 and, when Path (input 2) is given,
+        /// loads the agent's weights from it; false with a message when either can't be used.
+        /// </summary>
+        internal static bool GetInputs<T>(IGH_DataAccess DA, string kind, out T agent, out Tensor x, out string msg) where T : Agent
+        {
+            msg = "";
+            GH_Pug ipa = new GH_Pug();
+            DA.GetData(0, ref ipa);
+            agent = ipa.Value as T;
+            GH_Pug ipx = new GH_Pug();
+            DA.GetData(1, ref ipx);
+            x = ipx.Value as Tensor;
+            if (agent == null)
+            {
+                msg = "Input agent is not a " + kind + " agent. ";
+                return false;
+            }
+            if (x == null)
+            {
+                msg = "Input tensor is null. ";
+                return false;
+            }
 
+            string path = "";
+            if (DA.GetData(2, ref path))
+                agent.Load(path);
+            return true;
+        }
     }
 }

@@ -79,26 +79,8 @@ namespace Pug.GUI
             msg = "";
             level = GH_RuntimeMessageLevel.Warning;
 
-            GH_Pug ipa = new GH_Pug();
-            DA.GetData(0, ref ipa);
-            RegressionAgent agent = ipa.Value as RegressionAgent;
-            if (agent == null)
-            {
-                msg = "Input agent is not a regression agent. ";
+            if (!PredictDataClassification_GUI.GetInputs(DA, "regression", out RegressionAgent agent, out Tensor x, out msg))
                 return;
-            }
-            GH_Pug ipx = new GH_Pug();
-            DA.GetData(1, ref ipx);
-            Tensor x = ipx.Value as Tensor;
-            if (x == null)
-            {
-                msg = "Input tensor is null. ";
-                return;
-            }
-
-            string path = "";
-            if (DA.GetData(2, ref path))
-                agent.Load(path);
 
             // One predicted value a sample.
             DA.SetDataList(0, agent.Predict(x).ToArray<float>().Select(v => (double)v));

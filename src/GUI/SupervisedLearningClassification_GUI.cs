@@ -132,15 +132,7 @@ namespace Pug.GUI
             msg = "";
             level = GH_RuntimeMessageLevel.Warning;
 
-            bool run = false;
-            DA.GetData(0, ref run);
-            GH_Pug ipx = new GH_Pug();
-            GH_Pug ipy = new GH_Pug();
-            DA.GetData(1, ref ipx);
-            DA.GetData(2, ref ipy);
-            Tensor x = ipx.Value as Tensor;
-            Tensor y = ipy.Value as Tensor;
-            if (x == null || y == null)
+            if (!GetTensors(DA, out bool run, out Tensor x, out Tensor y))
             {
                 msg = "Input tensor is null. ";
                 return;
@@ -167,15 +159,7 @@ namespace Pug.GUI
 
             if (run)
             {
-                var x_train = x.Array;
-                if (agent.NeuralNetwork.ImplicitNetwork)
-                    x_train = x_train.reshape((x.BatchDim, x.GetSize()));
-                int batch_size = 10;
-                DA.GetData(7, ref batch_size);
-                int epochs = 2;
-                DA.GetData(8, ref epochs);
-                double validation_split = 0.2;
-                DA.GetData(9, ref validation_split);
+                var x_train = GetTrainingData(DA, 7, x, agent.NeuralNetwork.ImplicitNetwork, out int batch_size, out int epochs, out double validation_split);
                 acc = agent.Train(x_train, y.Array, batch_size, epochs, (float)validation_split);
 
                 string path = "";
@@ -186,6 +170,38 @@ namespace Pug.GUI
             // A copy, so later training doesn't change the agent that downstream components hold.
             DA.SetData(0, new ClassificationAgent(agent));
             DA.SetDataList(1, acc);
+        }
+
+        /// <summary>
+        /// Reads run and the X and Y tensors at inputs 0 to 2; false when a tensor is missing.
+        /// </summary>
+        internal static bool GetTensors(IGH_DataAccess DA, out bool run, out Tensor x, out Tensor y)
+        {
+            run = false;
+            DA.GetData(0, ref run);
+            GH_Pug ipx = new GH_Pug();
+            GH_Pug ipy = new GH_Pug();
+            DA.GetData(1, ref ipx);
+            DA.GetData(2, ref ipy);
+            x = ipx.Value as Tensor;
+            y = ipy.Value as Tensor;
+            return x != null && y != null;
+        }
+
+        /// <summary>
+        /// Reads batch size, epochs and validation split from input i on, and returns X's array,
+        /// each sample flattened to GetSize() values for an implicit network, as Predict does.
+        /// </summary>
+        internal static Tensorflow.NumPy.NDArray GetTrainingData(IGH_DataAccess DA, int i, Tensor x, bool implicit_network,
+            out int batch_size, out int epochs, out double validation_split)
+        {
+            batch_size = 10;
+            DA.GetData(i, ref batch_size);
+            epochs = 2;
+            DA.GetData(i + 1, ref epochs);
+            validation_split = 0.2;
+            DA.GetData(i + 2, ref validation_split);
+            return implicit_network ? x.Array.reshape((x.BatchDim, x.GetSize())) : x.Array;
         }
 
     }

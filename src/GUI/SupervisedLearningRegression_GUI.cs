@@ -122,15 +122,7 @@ namespace Pug.GUI
             msg = "";
             level = GH_RuntimeMessageLevel.Warning;
 
-            bool run = false;
-            DA.GetData(0, ref run);
-            GH_Pug ipx = new GH_Pug();
-            GH_Pug ipy = new GH_Pug();
-            DA.GetData(1, ref ipx);
-            DA.GetData(2, ref ipy);
-            Tensor x = ipx.Value as Tensor;
-            Tensor y = ipy.Value as Tensor;
-            if (x == null || y == null)
+            if (!SupervisedLearningClassification_GUI.GetTensors(DA, out bool run, out Tensor x, out Tensor y))
             {
                 msg = "Input tensor is null. ";
                 return;
@@ -155,15 +147,8 @@ namespace Pug.GUI
 
             if (run)
             {
-                var x_train = x.Array;
-                if (agent.NeuralNetwork.ImplicitNetwork)
-                    x_train = x_train.reshape((x.BatchDim, x.GetSize()));
-                int batch_size = 10;
-                DA.GetData(6, ref batch_size);
-                int epochs = 2;
-                DA.GetData(7, ref epochs);
-                double validation_split = 0.2;
-                DA.GetData(8, ref validation_split);
+                var x_train = SupervisedLearningClassification_GUI.GetTrainingData(DA, 6, x, agent.NeuralNetwork.ImplicitNetwork,
+                    out int batch_size, out int epochs, out double validation_split);
                 mae = agent.Train(x_train, y.Array, batch_size, epochs, (float)validation_split);
 
                 string path = "";
