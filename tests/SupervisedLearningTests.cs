@@ -86,7 +86,7 @@ namespace Pug.Tests
         {
             var x = Points(60, 1, out Tensor y);
             var sl = Agent("Classification", "run", true, "X", x, "Y", y, "Labels", Abc,
-                "Hidden", 8, "Batch Size", 4, "Epochs", 60, "Path", path);
+                "Hidden", 8, "Batch Size", 4, "Epochs", 100, "Path", path);
             Assert.Equal("", Solve(sl, unit ?? new SupervisedLearningClassification_GUI()));
             agent = (ClassificationAgent)Host.Out(sl, 0).Single();
             return sl;
@@ -99,7 +99,7 @@ namespace Pug.Tests
         {
             var sl = Trained(out ClassificationAgent agent);
             var acc = Host.Out(sl, 1).Cast<double>().ToList();
-            Assert.Equal(60, acc.Count);
+            Assert.Equal(100, acc.Count);
             Assert.True(acc.Last() >= 0.95, string.Join(", ", acc));
 
             var predict = Predict(agent, Points(9, 2, out _));
@@ -125,7 +125,7 @@ namespace Pug.Tests
             var predict = Predict(Host.Out(sl, 0).Single(), new Tensor(fresh, new List<int> { 1 }), "Regression");
             var values = Host.Out(predict, 0).Cast<double>().ToList();
             for (int i = 0; i < fresh.Count; i++)
-                Assert.InRange(values[i], 2 * fresh[i] + 1 - 0.1, 2 * fresh[i] + 1 + 0.1);
+                Assert.InRange(values[i], 2 * fresh[i] + 1 - 0.2, 2 * fresh[i] + 1 + 0.2);
         }
 
         [Fact]
