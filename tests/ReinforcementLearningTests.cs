@@ -164,13 +164,16 @@ namespace Pug.Tests
             Assert.Equal(before[1] > before[0] ? 1 : 0, Host.Out(choose, 1)[0]);
 
             var memory = Host.Place<DQN_ReplayMemory_GUI_OBSOLETE>();
-            Solve(memory, "Agent", agent, "Action", 1, "Reward", 1.0, "Train", true, "Batch Size", 4, "Min size", 6, "Update target", 1);
+            Solve(memory, "Agent", agent, "Action", 1, "Reward", 1.0, "Train", true, "Batch Size", 4, "Min size", 6, "Update target", 1, "Learning Rate", 0.05);
+            var bias = agent.ModelNetwork.TrainableVariables.Last().numpy().ToArray<float>();
             for (int i = 1; i <= 6; i++)
             {
                 Solve(memory, "State", state, "New state", state.Select(v => v + 0.01 * i).ToArray(), "Done", i >= 5, "Save", i == 6, "Name", name, "Path", dir);
                 Assert.Empty(Host.Problems(memory));
                 Assert.Equal(i == 6, !before.SequenceEqual(q(agent)));
             }
+            // One Adam step at the given rate moves the taken action's output bias by that rate.
+            Assert.Equal(0.05, agent.ModelNetwork.TrainableVariables.Last().numpy().ToArray<float>()[1] - bias[1], 3);
 
             var loaded = (DQNAgent_OLD)Host.Out(Solve(create, "Path", Path.Combine(dir, name + ".hd5")), 0)[0];
             Assert.NotSame(agent, loaded);

@@ -15,32 +15,46 @@ namespace Pug.Tests
     public class TreeSearchTests
     {
         /// <summary>
+        /// A tree as Create Tree makes it right after the check, and a Simulate Tree wired to it.
+        /// </summary>
+        static SimulateTree_GUI Simulate(int simulations, bool sequenceIndependent, out Tree tree)
+        {
+            var root = new Node(new List<int>(), null);
+            tree = new Tree(root, simulations, sequenceIndependent);
+            tree.CurrentNode = root;
+            var sim = Host.Place<SimulateTree_GUI>();
+            Host.Set(sim, "Tree", tree);
+            return sim;
+        }
+
+        /// <summary>
+        /// Solves Simulate Tree with a state, its actions (one branch each) and its reward; true when Done.
+        /// </summary>
+        static bool Step(SimulateTree_GUI sim, IEnumerable<int> state, int[] actions, bool terminal = false, double reward = 0)
+        {
+            var branches = new GH_Structure<GH_Integer>();
+            foreach (int a in actions)
+                branches.Append(new GH_Integer(a), new GH_Path(branches.PathCount));
+            Host.Set(sim, 2, branches);
+            Host.Set(sim, 1, state.Cast<object>().ToArray());
+            Host.Set(sim, 3, terminal);
+            Host.Set(sim, 4, reward);
+            sim.ComputeData();
+            Assert.Empty(Host.Problems(sim));
+            return (bool)Host.Out(sim, 3)[0];
+        }
+
+        /// <summary>
         /// The game: a state is 0 followed by the numbers chosen (1 to 3) until the sum reaches 4;
         /// reward 1 for exactly 4. Each returned action's new state is fed back in until Done.
         /// </summary>
         static Tree Play(int simulations, bool sequenceIndependent)
         {
-            var root = new Node(new List<int>(), null);
-            var tree = new Tree(root, simulations, sequenceIndependent);
-            tree.CurrentNode = root;
-            var actions = new GH_Structure<GH_Integer>();
-            for (int a = 1; a <= 3; a++)
-                actions.Append(new GH_Integer(a), new GH_Path(a));
-            var sim = Host.Place<SimulateTree_GUI>();
-            Host.Set(sim, "Tree", tree);
-            Host.Set(sim, 2, actions);
+            var sim = Simulate(simulations, sequenceIndependent, out var tree);
             var state = new List<int> { 0 };
-            while (true)
-            {
-                Host.Set(sim, 1, state.Cast<object>().ToArray());
-                Host.Set(sim, 3, state.Sum() >= 4);
-                Host.Set(sim, 4, state.Sum() == 4 ? 1.0 : 0.0);
-                sim.ComputeData();
-                Assert.Empty(Host.Problems(sim));
-                if ((bool)Host.Out(sim, 3)[0])
-                    return tree;
+            while (!Step(sim, state, new[] { 1, 2, 3 }, state.Sum() >= 4, state.Sum() == 4 ? 1.0 : 0.0))
                 state = Host.Out(sim, 1).Cast<int>().Concat(Host.Out(sim, 2).Cast<int>()).ToList();
-            }
+            return tree;
         }
 
         static List<Node> AllNodes(Node root)
@@ -71,6 +85,15 @@ namespace Pug.Tests
                 node = node.Children.OrderByDescending(child => child.Q).First();
             Assert.Equal(((List<object>)node.State).Cast<int>(), Host.Out(policy, 0).Cast<int>());
             Assert.Equal(4, Host.Out(policy, 0).Cast<int>().Sum());
+
+            // A budget that ends in a rollout leaves a node whose state hasn't arrived.
+            var sim = Simulate(2, false, out tree);
+            Assert.False(Step(sim, new[] { 0 }, new[] { 3, 2, 1 }));
+            Assert.True(Step(sim, new[] { 0, 1 }, new[] { 2 }));
+            Host.Set(policy, "T", tree);
+            policy.ComputeData();
+            Assert.Empty(Host.Problems(policy));
+            Assert.Empty(Host.Out(policy, 0));
         }
 
         [Fact]
@@ -80,6 +103,21 @@ namespace Pug.Tests
 
             Assert.All(nodes.GroupBy(Key), group => Assert.Single(group));
             Assert.Contains(nodes, shared => nodes.Count(node => node.Children.Contains(shared)) > 1);
+
+            // 0,1,2 reaches the node of 0,2,1, whose only child ends with reward 1: the passes
+            // through 0,1 are credited to 0,1, not to 0,2.
+            var sim = Simulate(20, true, out var tree);
+            Step(sim, new[] { 0 }, new[] { 1, 2, 3 });
+            Step(sim, new[] { 0, 3 }, new[] { 0 }, true);
+            Step(sim, new[] { 0, 2 }, new[] { 1 });
+            Step(sim, new[] { 0, 2, 1 }, new[] { 1 });
+            Step(sim, new[] { 0, 2, 1, 1 }, new[] { 0 }, true, 1);
+            Step(sim, new[] { 0, 1 }, new[] { 2 });
+            Assert.True(Step(sim, new[] { 0, 1, 2 }, new[] { 1 }));
+            var byKey = AllNodes(tree.Root).Skip(1).ToDictionary(node => string.Join(",", (List<object>)node.State));
+            Assert.Equal(((double)byKey["0,1"].N, byKey["0,2"].N + byKey["0,1"].N), (byKey["0,1"].Q, byKey["0,2,1"].N));
+            Assert.True(byKey["0,1"].N > 1);
+            Assert.Equal(tree.Root.N, byKey["0,1"].N + byKey["0,2"].N + byKey["0,3"].N);
         }
 
         [Fact]

@@ -133,9 +133,7 @@ namespace Pug.Agents
 
         public void CompileModel(float learning_rate)
         {
-            // This compiles with the LearningRate property, not the argument; only the target
-            // network uses learning_rate.
-            ModelNetwork.compile(optimizer: keras.optimizers.Adam(LearningRate),
+            ModelNetwork.compile(optimizer: keras.optimizers.Adam(learning_rate),
                 loss: keras.losses.MeanSquaredError(),
                 new string[] { "mae" });
 

@@ -99,7 +99,7 @@ namespace Pug.GUI
                     List<List<int>> actions = tree.CurrentNode.GetUntriedActions().ToList();
                     selectedAction = tree.CurrentNode.RolloutPolicy(actions);
 
-                    Node node = new Node(new List<List<int>>(), tree.CurrentNode);
+                    Node node = new Node(new List<object>(), tree.CurrentNode);
                     tree.CurrentNode.Children.Add(node);
 
                     // Removes by list reference, so the chosen action must be one of the instances

@@ -66,12 +66,12 @@ namespace Pug.MCTS
         /// </summary>
         public Node BestChild(double c)
         {
-            var unvisited = Children.FirstOrDefault(child => child.N == 0);
-            if (unvisited != null)
-            {
-                return unvisited;
-            }
-            return Children.OrderByDescending(child => child.Q / child.N + c * Math.Sqrt(Math.Log(N) / child.N)).First();
+            var best = Children.FirstOrDefault(child => child.N == 0)
+                ?? Children.OrderByDescending(child => child.Q / child.N + c * Math.Sqrt(Math.Log(N) / child.N)).First();
+            // A node shared with another parent is reached from this one now, so a pass's rewards
+            // climb back through this node.
+            best.Parent = this;
+            return best;
         }
 
         /// <summary>

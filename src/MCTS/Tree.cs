@@ -30,7 +30,7 @@ namespace Pug.MCTS
         /// <summary>
         /// Looks the state up among the states seen (in any order of its moves when the tree is
         /// sequence independent). A stored node found takes the current node's place under its
-        /// parent and becomes the current node.
+        /// parent, takes that parent as its own and becomes the current node.
         /// </summary>
         public bool CheckIfExistingState(List<object> state)
         {
@@ -46,6 +46,7 @@ namespace Pug.MCTS
                 if (node != CurrentNode && parent != null)
                 {
                     parent.Children[parent.Children.IndexOf(CurrentNode)] = node;
+                    node.Parent = parent;
                 }
                 CurrentNode = node;
                 return true;
