@@ -68,7 +68,8 @@ namespace Pug.Tests
             Train(agent, images, 3);
             Assert.NotEqual(before, Weights(agent));
 
-            string dir = Directory.CreateDirectory(Path.GetTempPath() + Guid.NewGuid()).FullName;
+            // A folder not made yet is made for the weights.
+            string dir = Path.GetTempPath() + Guid.NewGuid();
             agent.Save(dir);
             string file = dir + "\\" + agent.Generator.Model.Name + ".hd5";
             Assert.True(File.Exists(file));

@@ -1,9 +1,13 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using Grasshopper.Kernel;
 using Pug.GUI;
 using Pug.Neural_Networks;
+using Pug.Utilities;
 using Xunit;
 
 namespace Pug.Tests
@@ -36,6 +40,16 @@ namespace Pug.Tests
             random.ComputeData();
             Assert.Equal(new[] { "Input parameter Max failed to collect data" }, random.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
             Assert.Empty(Host.Out(random, 0));
+        }
+
+        [Fact]
+        public void EmptyPugWrapperReadsNullAndTheFormatterRefusesOtherAssemblies()
+        {
+            Assert.Equal("Null", new GH_Pug().ToString());
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, new List<int> { 1 });
+            stream.Position = 0;
+            Assert.Throws<SerializationException>(() => PugSerializer.GetInstance().Formatter.Deserialize(stream));
         }
 
         [Fact]

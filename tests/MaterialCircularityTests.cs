@@ -65,6 +65,7 @@ namespace Pug.Tests
             Assert.Equal(new[] { 0, 1.5, 6 }, updated.Elements.Select(e => e.AvailableLength));
             Assert.Equal(7.5 / 9, (double)Output(1).Single(), 9);
             Assert.Equal(new double[] { 5, 4, 6 }, stock.Elements.Select(e => e.AvailableLength));
+            Assert.Equal("SteelMember->CroSec:;Length:2", new Member_Steel(0, 1, 2).ToString());
         }
 
         [Fact]
@@ -163,6 +164,20 @@ namespace Pug.Tests
             Assert.Equal(100 - 40 * 5 / 600.0, found[5].Value, 9);
             culm.Available = new List<Interval> { new Interval(2.5, 320) };
             Assert.Equal(3, culm.Check(member).First().Key);
+        }
+
+        [Fact]
+        public void StructureEnvGoesOnToTheNextMemberWhenNoCulmTakesTheCurrentOne()
+        {
+            var culms = new List<Culm> { new Culm(100, 60, 10, 6, new List<int> { 0, 300, 600 }), new Culm(100, 60, 10, 6, new List<int> { 0, 300, 600 }) };
+            var tooLong = new Member(0, new List<int> { 0, 700 }, new List<int> { 0, -50 }, new List<int> { 50, 0 });
+            var fits = new Member(1, new List<int> { 0, 350 }, new List<int> { 0, -50 }, new List<int> { 50, 0 });
+            var env = new StructureEnv(culms, new List<Member> { tooLong, fits }, 10);
+            bool done = false;
+            double reward = 0;
+            Assert.Equal(new[] { 1, 0, 0, 0 }, env.find_next_state(ref done, ref reward));
+            Assert.False(done);
+            Assert.Equal(2, env.Move);
         }
     }
 }

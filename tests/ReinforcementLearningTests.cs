@@ -109,7 +109,8 @@ namespace Pug.Tests
         public void DqnAgentsFromSizesAndFromAnAnnChooseRandomOrGreedyActions()
         {
             var state = State(new[] { 0.01, -0.02, 0.03, 0.5 });
-            foreach (var agent in new[] { new DQNAgent(4, new List<int> { 16 }, 2, "DQN"), ExplicitAgent() })
+            // The third takes the sized agent's implicit network as its ANN.
+            foreach (var agent in new[] { new DQNAgent(4, new List<int> { 16 }, 2, "DQN"), ExplicitAgent(), new DQNAgent(new ANN(new DQNAgent(4, new List<int> { 16 }, 2).ModelNetwork)) })
             {
                 var choose = Solve(Host.Place<DQN_ChooseAction_GUI>(), "DQN Agent", agent, "State", state, "ε", 0.0);
                 var q = Q(agent, state);
@@ -145,6 +146,13 @@ namespace Pug.Tests
             loaded.Load(path);
             Assert.Equal(Q(agent, probe), Q(loaded, probe));
             File.Delete(path);
+
+            // A folder not made yet is made, and the weights go in it under the sized name.
+            string dir = Path.Combine(Path.GetTempPath(), "pug-dqn-" + Guid.NewGuid());
+            Solve(memory, "Path", dir);
+            Assert.Equal("DQN_4_16_2_Model", agent.ModelNetwork.Name);
+            Assert.True(File.Exists(dir + "\\" + agent.ModelNetwork.Name + ".hd5"));
+            Directory.Delete(dir, true);
 
             Solve(memory, "New State", new Tensor(new List<float> { 1, 2, 3, 4 }, new List<int> { 2, 2 }));
             Assert.Contains("State Tensor and New State Tensor have different shapes!", Host.Problems(memory));

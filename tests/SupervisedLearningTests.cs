@@ -97,7 +97,12 @@ namespace Pug.Tests
         [Fact]
         public void ClassifierLearnsSeparableLabelsAndPredictDataLabelsFreshPoints()
         {
-            var sl = Trained(out ClassificationAgent agent);
+            // The Path is a folder not made yet; the weights go in it under the sized name.
+            string dir = Path.Combine(Path.GetTempPath(), "pug-sl-" + Guid.NewGuid());
+            var sl = Trained(out ClassificationAgent agent, path: dir);
+            Assert.Equal("Classification_Model_2_8_3", agent.NeuralNetwork.Name);
+            Assert.True(File.Exists(dir + "\\" + agent.NeuralNetwork.Name + ".hd5"));
+            Directory.Delete(dir, true);
             var acc = Host.Out(sl, 1).Cast<double>().ToList();
             Assert.Equal(100, acc.Count);
             Assert.True(acc.Last() >= 0.95, string.Join(", ", acc));
@@ -114,9 +119,14 @@ namespace Pug.Tests
         public void RegressionLowersItsErrorAndPredictsTheLine()
         {
             var x = Enumerable.Range(0, 40).Select(i => -1 + i * 7 % 40 / 20f).ToList();
+            string dir = Path.Combine(Path.GetTempPath(), "pug-sl-" + Guid.NewGuid());
             var sl = Agent("Regression", "run", true, "X", new Tensor(x, new List<int> { 1 }),
-                "Y", new Tensor(x.Select(v => 2 * v + 1).ToList(), new List<int> { 1 }), "Hidden", 16, "Batch Size", 2, "Epochs", 200);
+                "Y", new Tensor(x.Select(v => 2 * v + 1).ToList(), new List<int> { 1 }), "Hidden", 16, "Batch Size", 2, "Epochs", 200, "Path", dir);
             Assert.Equal("", Solve(sl, new SupervisedLearningRegression_GUI()));
+            string name = ((RegressionAgent)Host.Out(sl, 0).Single()).NeuralNetwork.Name;
+            Assert.EndsWith("_1_16_1", name);
+            Assert.True(File.Exists(dir + "\\" + name + ".hd5"));
+            Directory.Delete(dir, true);
             var mae = Host.Out(sl, 1).Cast<double>().ToList();
             Assert.Equal(200, mae.Count);
             Assert.True(mae.Last() < mae.First() / 10, string.Join(", ", mae));
@@ -133,9 +143,17 @@ namespace Pug.Tests
         {
             var x = Points(30, 3, out Tensor y);
             var sl = Agent("Classification", "run", true, "X", x, "Y", y, "Labels", Abc, "ANN", Classifier(2, 3, 3));
-            Assert.Equal("", Solve(sl, new SupervisedLearningClassification_GUI()));
-            Assert.False(((ClassificationAgent)Host.Out(sl, 0).Single()).NeuralNetwork.ImplicitNetwork);
+            var unit = new SupervisedLearningClassification_GUI();
+            Assert.Equal("", Solve(sl, unit));
+            var agent = (ClassificationAgent)Host.Out(sl, 0).Single();
+            Assert.False(agent.NeuralNetwork.ImplicitNetwork);
+            Assert.Equal("", agent.get_layers_units());
             Assert.Equal(2, Host.Out(sl, 1).Count);
+
+            // The same network with other label names keeps its weights and takes the names.
+            Host.Set(sl, "Labels", "x", "y", "z");
+            Solve(sl, unit);
+            Assert.Equal(new[] { "x", "y", "z" }, ((ClassificationAgent)Host.Out(sl, 0).Single()).Labels);
 
             Host.Set(sl, "ANN", Classifier(2, 3, 0));
             Assert.Equal("The last layer must have a softmax activation function. ", Solve(sl, new SupervisedLearningClassification_GUI()));
@@ -183,10 +201,12 @@ namespace Pug.Tests
             var fresh = Points(9, 2, out _);
             var before = Probabilities(Predict(held, fresh));
 
-            // run false: the same network and history come out again.
+            // run false: the same network and history come out again, under new label names.
             Host.Set(sl, "run", false);
+            Host.Set(sl, "Labels", "x", "y", "z");
             Solve(sl, unit);
             Assert.Equal(before, Probabilities(Predict(Host.Out(sl, 0).Single(), fresh)));
+            Assert.Equal(Enumerable.Range(0, 9).Select(i => "xyz"[i % 3].ToString()), Host.Out(Predict(Host.Out(sl, 0).Single(), fresh), 0));
             Assert.Equal(acc, Host.Out(sl, 1));
 
             // Training goes on from there, changing the new output, not the one held; other Hidden

@@ -138,13 +138,14 @@ namespace Pug.Agents
                 && OutputSize == labels.Count && HiddenUnits != null && NeuralNetwork.ImplicitNetwork  
                 && Enumerable.SequenceEqual(HiddenUnits, hidden_units))
             {
+                Labels = labels;
                 return;
             }
             tf.enable_eager_execution();
 
             InputSize = input_size;
             OutputSize = labels.Count;
-            HiddenUnits = hidden_units;
+            HiddenUnits = new List<int>(hidden_units);
             Labels = labels;
 
             // Initialize NeuralNetwork
@@ -176,8 +177,7 @@ namespace Pug.Agents
             NeuralNetwork.CompileModel(keras.losses.SparseCategoricalCrossentropy(),
                 new string[] { "accuracy" });
 
-            // With input 3, hidden {16, 8} and 4 labels the name becomes name_3_16_8_4, but
-            // get_layers_units returns "" when the network is implicit.
+            // With input 3, hidden {16, 8} and 4 labels the name becomes name_3_16_8_4.
             NeuralNetwork.Name = NeuralNetwork.Name + "_" + get_layers_units();
         }
 
@@ -196,6 +196,7 @@ namespace Pug.Agents
                 && NeuralNetwork.LearningRate == ann.LearningRate
                 && NeuralNetwork.Name == ann.Name)
             {
+                Labels = labels;
                 return true;
             }
 
@@ -328,15 +329,15 @@ namespace Pug.Agents
             string file_path = "";
 
             
-            // Paths shorter than four characters make Substring throw.
-            if(path.Substring(path.Length - 4, 4) == ".hd5")
+            if(path.EndsWith(".hd5"))
             {
                 file_path = path;
             }  
-            else if (Directory.Exists(path))
+            else
             {
-                // A directory gets the network name plus .hd5; for any other path file_path stays
-                // "".
+                // Any other path is a directory, made when missing, that gets the network name
+                // plus .hd5.
+                Directory.CreateDirectory(path);
                 file_path = path + "\\" + NeuralNetwork.Name + ".hd5";
             }
 
@@ -359,7 +360,7 @@ namespace Pug.Agents
         public string get_layers_units()
         {
             // HiddenUnits is null for explicit networks, so those return "" before the loop.
-            if (NeuralNetwork == null || NeuralNetwork.ImplicitNetwork)
+            if (NeuralNetwork == null || !NeuralNetwork.ImplicitNetwork)
                 return "";
 
             string name = InputSize.ToString()+"_";

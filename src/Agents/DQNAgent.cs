@@ -15,6 +15,8 @@ namespace Pug.Agents
     internal class DQNAgent : Agent
     {
         int target_update_counter;
+        // One generator for every draw, so calls in quick succession do not share a clock seed.
+        static readonly Random random = new Random();
 
         public double Discount { get; set; }
         public float LearningRate { get; set; }
@@ -71,6 +73,7 @@ namespace Pug.Agents
             // The target network takes the model's layout and builds its own model.
             TargetlNetwork = new ANN(ModelNetwork);
             TargetlNetwork.CreateModel(name);
+            TargetlNetwork.CopyWeights(ModelNetwork);
             TargetlNetwork.Name = ModelNetwork.Name + "_Target";
             ModelNetwork.Name = ModelNetwork.Name + "_Model";
         }
@@ -88,25 +91,27 @@ namespace Pug.Agents
             ModelNetwork.CompileModel(keras.losses.MeanSquaredError(), new string[] { "mae" });
             TargetlNetwork = new ANN(ModelNetwork);
             TargetlNetwork.CreateModel(ModelNetwork.Name);
+            TargetlNetwork.CopyWeights(ModelNetwork);
             TargetlNetwork.Name = ModelNetwork.Name + "_Target";
             ModelNetwork.Name = ModelNetwork.Name + "_Model";
             var final_layer = ann.Layers[ann.Layers.Count - 1] as DenseLayer;
-            // The action count is read from the size of the last Dense layer; observation_size
-            // stays unset on this path.
+            // The action count is read from the size of the last Dense layer, the observation
+            // size from the input layer.
             number_actions = final_layer.Size;
+            observation_size = (ann.Layers[ann.input_layer_indexes[0]] as InputLayer).GetSize();
         }
 
         public override void Save(string path)
         {
             string file_path = "";
-            // Paths of fewer than four characters throw here. A path that is neither an .hd5 file
-            // nor an existing folder leaves file_path empty.
-            if (path.Substring(path.Length - 4, 4) == ".hd5")
+            // A path that is not an .hd5 file is a folder, made when missing.
+            if (path.EndsWith(".hd5"))
             {
                 file_path = path;
             }
-            else if (Directory.Exists(path))
+            else
             {
+                Directory.CreateDirectory(path);
                 file_path = path + "\\" + ModelNetwork.Name + ".hd5";
             }
             ModelNetwork.Model.save_weights(file_path);
@@ -115,12 +120,13 @@ namespace Pug.Agents
         public override void Load(string file_path)
         {
             ModelNetwork.Model.load_weights(file_path);
+            TargetlNetwork.CopyWeights(ModelNetwork);
         }
 
         public int GetAction(NDArray state,double epsilon)
         {
             int action=0;
-            Random rnd = new Random();
+            Random rnd = random;
             // Exploration draws a whole percent, so epsilon acts in steps of 0.01; epsilon 0
             // always exploits and epsilon 1 or more always explores.
             if(rnd.Next(0,100)/100.0 < epsilon)
@@ -242,9 +248,9 @@ namespace Pug.Agents
         }
         public string get_layers_units()
         {
-            // The unit suffix exists only for networks built from unit counts; implicit or missing
+            // The unit suffix exists only for networks built from unit counts; explicit or missing
             // networks give an empty string.
-            if (ModelNetwork == null || ModelNetwork.ImplicitNetwork) { return "";  }
+            if (ModelNetwork == null || !ModelNetwork.ImplicitNetwork) { return "";  }
             string text = observation_size.ToString()+"_";
             for(int k=0; k<HiddenUnits.Count; k++)
             {

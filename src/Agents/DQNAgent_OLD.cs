@@ -19,6 +19,8 @@ namespace Pug.Agents
 {
     internal class DQNAgent_OLD : IGrassPug 
     {
+        // One generator for every draw, so calls in quick succession do not share a clock seed.
+        static readonly Random generator = new Random();
 
         #region Properties
 
@@ -70,7 +72,7 @@ namespace Pug.Agents
         public int GetAction(NDArray state, double epsilon) 
         {
             int action = 0;
-            Random random = new Random();
+            Random random = generator;
 
             // random.Next(0,100)/100.0 yields steps of 0.01 in [0, 0.99], so epsilon 0 never
             // explores and epsilon 1 or more always explores.

@@ -352,16 +352,18 @@ namespace Pug.Agents
         public override void Save(string path)
         {
             string file_path = "";
-            if (path.Substring(path.Length - 4, 4) == ".hd5")
+            if (path.EndsWith(".hd5"))
             {
                 file_path = path;
             }
-            else if (Directory.Exists(path))
+            else
             {
+                // Any other path is a folder, made when missing.
+                Directory.CreateDirectory(path);
                 file_path = path + "\\" + Generator.Model.Name + ".hd5";
             }
-            // A single model is saved to file_path; several snapshots are written into the folder
-            // path as numbered files from 1 upward.
+            // A single model is saved to file_path; several snapshots get file_path with numbers
+            // from 1 upward before the extension.
             if (TrainedGeneratorModels.Length == 1)
             {
                 TrainedGeneratorModels[0].save_weights(file_path);
@@ -369,7 +371,7 @@ namespace Pug.Agents
             }
             for(int i=0;i<TrainedGeneratorModels.Length;i++)
             {
-                TrainedGeneratorModels[i].save_weights(path+"\\" + Generator.Model.Name + "_"+(i+1).ToString()+".hd5");
+                TrainedGeneratorModels[i].save_weights(file_path.Substring(0, file_path.Length - 4) + "_"+(i+1).ToString()+".hd5");
             }
         }
 

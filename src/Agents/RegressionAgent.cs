@@ -80,7 +80,7 @@ namespace Pug.Agents
             tf.enable_eager_execution();
             InputSize = input_size;
             OutputSize = 1;
-            HiddenUnits = hidden_units;
+            HiddenUnits = new List<int>(hidden_units);
             NeuralNetwork = new ANN();
             NeuralNetwork.Name = name;
             NeuralNetwork.Layers = new List<Layer>();
@@ -113,8 +113,7 @@ namespace Pug.Agents
 
             var loss = keras.losses.MeanSquaredError();
             NeuralNetwork.CompileModel(loss, new[] { "mae" });
-            // The name gets a suffix such as "_4_16_8_1" only when get_layers_units returns text,
-            // and it returns an empty string for implicit networks.
+            // The name gets a suffix such as "_4_16_8_1".
             NeuralNetwork.Name = NeuralNetwork.Name + "_" + get_layers_units();
         }
         #endregion
@@ -276,19 +275,15 @@ namespace Pug.Agents
         public override void Save(string path)
         {
             string model_path = "";
-            // Path must be at least 4 characters long, or Substring throws.
-            if(path.Substring(path.Length-4,4)==".hd5")
+            if(path.EndsWith(".hd5"))
             {
                 model_path = path;
             }
             else
             {
-                // If the path is neither an existing directory nor ends in ".hd5", model_path
-                // stays empty when passed to save_weights.
-                if(System.IO.Directory.Exists(path))
-                {
-                    model_path = path + @"\" + NeuralNetwork.Name + ".hd5";
-                }
+                // Any other path is a directory, made when missing.
+                System.IO.Directory.CreateDirectory(path);
+                model_path = path + @"\" + NeuralNetwork.Name + ".hd5";
             }
             NeuralNetwork.Model.save_weights(model_path);
 
@@ -308,7 +303,7 @@ namespace Pug.Agents
 
         public string get_layers_units()
         {
-            if(NeuralNetwork==null || NeuralNetwork.ImplicitNetwork)
+            if(NeuralNetwork==null || !NeuralNetwork.ImplicitNetwork)
             {
                 return "";
             }

@@ -59,13 +59,13 @@ namespace Pug.GUI
             if (reset)
             {
                 cp = new CartPoleEnv();
+                cp.Reset();
             }
 
-            // Reset runs on every solve once an environment exists, even when Reset is false, so
-            // each solve restarts the episode.
+            // With Reset false the running episode goes on, and its current state is output.
             if (cp != null)
             {
-                List = Helper.numSharpNDArray_to_list(cp.Reset());
+                List = Helper.numSharpNDArray_to_list(cp.state);
             }
 
             // Before the first true Reset, cp is null and the outputs are empty.

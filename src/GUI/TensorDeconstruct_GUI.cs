@@ -79,8 +79,7 @@ namespace Pug.GUI
                 }
                 else
                 {
-                    // Only the upper bound is checked; a negative batch is passed on to GetRange.
-                    if (batch >= tensor.BatchDim)
+                    if (batch >= tensor.BatchDim || batch < 0)
                     {
                         msg = "Requested batch exceeds tensor dimension. ";
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, msg);
@@ -111,7 +110,7 @@ namespace Pug.GUI
                 }
                 else
                 {
-                    if (batch >= tensor.BatchDim)
+                    if (batch >= tensor.BatchDim || batch < 0)
                     {
                         msg = "Requested batch exceeds tensor dimension. ";
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, msg);

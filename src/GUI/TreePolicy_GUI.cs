@@ -44,7 +44,7 @@ namespace Pug.GUI
             {
                 // First throws if the root has no children, so the tree must have been expanded
                 // before this runs.
-                node = node.Children.OrderByDescending(i => i.Q).First();
+                node = node.Children.OrderByDescending(child => child.Q).First();
 
                 if (node.IsTerminalNode || node.Children.Count == 0)
                     break;

@@ -24,10 +24,11 @@ namespace Pug.Material_Circularity
         }
 
         /// <summary>
-        /// This constructor leaves CroSecs null, and both ToString and IsCompatible read it.
+        /// This constructor gives the minimum section index as CS and leaves CroSecs empty.
         /// </summary>
         public Member_Steel(int id, int crosec, double length)
         {
+            CroSecs = new List<string>();
             ID = id;
             CS = crosec;
             Length = length;

@@ -127,7 +127,7 @@ namespace Pug.Material_Circularity
 
         /// <summary>
         /// From a marked pair it skips to the next unmarked member, one move per step, and restarts
-        /// at culm 0. Otherwise it advances to the next culm.
+        /// at culm 0. Otherwise it advances to the next culm, and past the last culm to the next member.
         /// </summary>
         public void switch_to_next_culm()
         {
@@ -152,9 +152,9 @@ namespace Pug.Material_Circularity
             else
             {
                 //loop reaches end of the number of culms
-                if (CurrentCulm == Culms.Count)
+                if (CurrentCulm == Culms.Count - 1)
                 {
-                    CurrentMember = CurrentMember + 1;
+                    CurrentMember = (CurrentMember + 1) % Members.Count;
                 }
                 // Wraps to culm 0 after the last culm.
                 CurrentCulm = (CurrentCulm + 1) % Culms.Count;

@@ -70,8 +70,8 @@ namespace Pug.Utilities
 
         public override string ToString()
         {
-            // Value must be set here.
-            return Value.ToString();
+            // The empty constructor leaves Value null.
+            return Value == null ? "Null" : Value.ToString();
         }
 
         /// <summary>

@@ -14,6 +14,9 @@ namespace Pug.Utilities
     /// </summary>
     public static class HelperLibrary
     {
+        // One generator for every draw, so calls in quick succession do not share a clock seed.
+        static readonly Random random = new Random();
+
         /// <summary>
         /// Convertes NumSharp.NDArray to Tensorflow.NumPy.NDArray
         /// </summary>
@@ -94,7 +97,7 @@ namespace Pug.Utilities
             // Expects non-negative entries summing to about 1. {0.2, 0.5, 0.3} gives cumulative
             // {0.2, 0.7, 1.0}, so a draw of 0.65 returns 1.
             float cumulativeValue = 0;
-            Random r = new Random();
+            Random r = random;
             var size = (int)distribution.size;
             float[] cumulativeDistribution = new float[size];
 

@@ -33,8 +33,8 @@ namespace Pug.Utilities
     
 
     /// <summary>
-    /// Resolves types only from this add-in's own assembly. Names from any other assembly bind to
-    /// null.
+    /// Resolves types only from this add-in's own assembly. Names from any other assembly are
+    /// refused.
     /// </summary>
     sealed class ActiveTypeBinder : SerializationBinder
     {
@@ -46,7 +46,7 @@ namespace Pug.Utilities
             {
                 return this.GetType().Assembly.GetType(typeName);
             }
-            return null;
+            throw new SerializationException("Type " + typeName + " from " + assemblyName + " is not allowed.");
         }
     }
 }
