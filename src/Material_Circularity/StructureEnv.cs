@@ -45,16 +45,16 @@ namespace Pug.Material_Circularity
             //search matrix for uncolored elements
             for (int i = 0; i < Members.Count; i++)
             {
-                bool View = false;
+                bool found = false;
                 for (int j = 0; j < Culms.Count; j++)
                 {
                     if(MembersFound[j,i] == 1)
                     {
-                        View = true;
+                        found = true;
                         break;
                     }
                 }
-                if (!View)
+                if (!found)
                 {
                     return false;
                 }
@@ -80,16 +80,15 @@ namespace Pug.Material_Circularity
             {
                 //check current culm for possible solutions
                 List<KeyValuePair<int, double>> free_pos =  Culms[CurrentCulm].Check(Members[CurrentMember]);
-                List<int> aux0 = free_pos.Select(x => x.Key).ToList();
-                List<double> aux1 = free_pos.Select(x => x.Value).ToList();
+                List<int> starts = free_pos.Select(x => x.Key).ToList();
+                List<double> diameters = free_pos.Select(x => x.Value).ToList();
                 //found solution for current culm
-                if (aux0.Count > 0 && Move < MaxMoves && MembersFound[CurrentCulm,CurrentMember] == 0)
+                if (starts.Count > 0 && Move < MaxMoves && MembersFound[CurrentCulm,CurrentMember] == 0)
                 {
                     done = false;
                     // pass the outout to be write in the solution
-                    TSplit = aux0[aux1.IndexOf(aux1.Max())];
+                    TSplit = starts[diameters.IndexOf(diameters.Max())];
                     new_state = extend_current_state(new List<int>() { CurrentMember, CurrentCulm });
-                    done = false;
                 }
                 else if (Move < MaxMoves)
                 {
@@ -106,16 +105,16 @@ namespace Pug.Material_Circularity
                     int Aux = 0;
                     for (int i = 0; i < Members.Count; i++)
                     {
-                        bool View = false;
+                        bool found = false;
                         for (int j = 0; j < Culms.Count; j++)
                         {
                             if (MembersFound[j, i] == 1)
                             {
-                                View = true;
+                                found = true;
                                 break;
                             }
                         }
-                        if (!View)
+                        if (!found)
                         {
                             Aux++;
                         }

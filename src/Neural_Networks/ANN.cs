@@ -147,14 +147,12 @@ namespace Pug.Neural_Networks
             }
 
             List<Tensorflow.Tensor> outputs = new List<Tensorflow.Tensor>();
-            foreach (var input_output_id in output_layer_indexes)
+            foreach (var output_layer_id in output_layer_indexes)
             {
-                outputs.Add(tensors[input_output_id]);
+                outputs.Add(tensors[output_layer_id]);
             }
             
-            var _model = keras.Model(inputs, outputs, name: name);
-            
-            Model = _model;
+            Model = keras.Model(inputs, outputs, name: name);
         }
 
         /// <summary>

@@ -128,7 +128,7 @@ namespace Pug.Utilities
             return false;
         }
 
-        public static GH_Pug operator +(GH_Pug num1, GH_Number num2)
+        public static GH_Pug operator +(GH_Pug pug, GH_Number number)
         {
             return new GH_Pug();
         }

@@ -11,11 +11,10 @@ namespace Pug.Utilities
         /// Reads only the first four elements, so the input needs at least four and the rest are
         /// dropped. The result is a flat float array of length 4.
         /// </summary>
-        public static NDArray numSharpNDArray_to_sciSharpNDArray(global::NumSharp.NDArray numSharp_input_o)
+        public static NDArray numSharpNDArray_to_sciSharpNDArray(global::NumSharp.NDArray numSharp_input)
         {
-            var numSharp_input = numSharpNDArray_to_list(numSharp_input_o);
-            var sciSharp_input = new NDArray(new float[] { (float)numSharp_input[0], (float)numSharp_input[1], (float)numSharp_input[2], (float)numSharp_input[3] });
-            return sciSharp_input;
+            var values = numSharpNDArray_to_list(numSharp_input);
+            return new NDArray(new float[] { (float)values[0], (float)values[1], (float)values[2], (float)values[3] });
 
         }
 
@@ -49,12 +48,12 @@ namespace Pug.Utilities
             }
         }
 
-        private List<double> NDArray_to_list(NDArray numSharp_input)
+        private List<double> NDArray_to_list(NDArray array)
         {
             var output = new List<double>();
-            for (int i = 0; i <= (int)numSharp_input.size - 1; i++)
+            for (int i = 0; i <= (int)array.size - 1; i++)
             {
-                double result = string_to_float(numSharp_input[i].ToString());
+                double result = string_to_float(array[i].ToString());
                 output.Add(result);
             }
             return output;

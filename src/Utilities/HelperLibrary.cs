@@ -42,8 +42,7 @@ namespace Pug.Utilities
             var i = 0;
             foreach (NDArray value in array)
             {
-                float value_converted = (float)value;
-                data[i] = (float)value_converted;
+                data[i] = (float)value;
                 i++;
             }
             return global::NumSharp.np.array(data);
@@ -97,7 +96,6 @@ namespace Pug.Utilities
             // Expects non-negative entries summing to about 1. {0.2, 0.5, 0.3} gives cumulative
             // {0.2, 0.7, 1.0}, so a draw of 0.65 returns 1.
             float cumulativeValue = 0;
-            Random r = random;
             var size = (int)distribution.size;
             float[] cumulativeDistribution = new float[size];
 
@@ -108,7 +106,7 @@ namespace Pug.Utilities
                 cumulativeDistribution[i] = cumulativeValue;
             }
             int output = 0;
-            double randomValue = r.NextDouble();
+            double randomValue = random.NextDouble();
 
             // The last index is never tested, so a draw above every earlier cumulative value falls
             // on the last index.
@@ -132,9 +130,7 @@ namespace Pug.Utilities
             // Population formula that divides by n. {1, 3} has mean 2 and gives sqrt(2/2) = 1.
             var mean = np.mean(arr);
 
-            var out_ = np.sqrt(np.sum((arr - mean) * (arr - mean))/ (float)arr.size);
-
-            return out_;
+            return np.sqrt(np.sum((arr - mean) * (arr - mean))/ (float)arr.size);
         }
 
         /// <summary>
@@ -145,9 +141,9 @@ namespace Pug.Utilities
 
             double average = arr.Average();
 
-            float sum = (float)Math.Sqrt(arr.Select(val => (val - average) * (val - average)).Sum() / arr.Length);
+            float deviation = (float)Math.Sqrt(arr.Select(val => (val - average) * (val - average)).Sum() / arr.Length);
       
-            return np.array(new float[] { sum });
+            return np.array(new float[] { deviation });
         }
 
         /// <summary>
