@@ -69,19 +69,19 @@ namespace Pug.Agents
             // Get neural networks
             IModel[] nns = GetNeuralNetworks();
             List<string> paths = new List<string>();
-            GH_Structure<GH_String> struct1 = new GH_Structure<GH_String>();
-            GH_Structure<GH_Number> struct2 = new GH_Structure<GH_Number>();
-            GH_Structure<GH_Number> struct3 = new GH_Structure<GH_Number>();
+            GH_Structure<GH_String> layer_names = new GH_Structure<GH_String>();
+            GH_Structure<GH_Number> kernels = new GH_Structure<GH_Number>();
+            GH_Structure<GH_Number> biases = new GH_Structure<GH_Number>();
             for (int i = 0; i < nns.Length; i++)
             {
                 paths.Add(nns[i].Name);
                 for (int j = 0; j < nns[i].Layers.Count; j++)
                 {
                     GH_Path path = new GH_Path(i, j);
-                    struct1.EnsurePath(path);
-                    struct2.EnsurePath(path);
-                    struct3.EnsurePath(path);
-                    struct1.Append(new GH_String(nns[i].Layers[j].Name));
+                    layer_names.EnsurePath(path);
+                    kernels.EnsurePath(path);
+                    biases.EnsurePath(path);
+                    layer_names.Append(new GH_String(nns[i].Layers[j].Name));
 
                     // Only layers with exactly a kernel and a bias are recorded; other layers get
                     // a name but no numbers.
@@ -89,8 +89,8 @@ namespace Pug.Agents
                     {
                         // Reading every variable through numpy forces its values to exist before
                         // use.
-                        struct2.AppendRange(((Tensorflow.Tensor)nns[i].Layers[j].TrainableVariables[0].numpy()).ToArray<float>().Select(x => new GH_Number(x)));
-                        struct3.AppendRange(((Tensorflow.Tensor)nns[i].Layers[j].TrainableVariables[1].numpy()).ToArray<float>().Select(x => new GH_Number(x)));
+                        kernels.AppendRange(((Tensorflow.Tensor)nns[i].Layers[j].TrainableVariables[0].numpy()).ToArray<float>().Select(x => new GH_Number(x)));
+                        biases.AppendRange(((Tensorflow.Tensor)nns[i].Layers[j].TrainableVariables[1].numpy()).ToArray<float>().Select(x => new GH_Number(x)));
                     }
                         
                 }
@@ -99,9 +99,9 @@ namespace Pug.Agents
             // Get target neual networks
             IModel[] target_nns = other.GetNeuralNetworks();
             List<string> target_nn_paths = new List<string>();
-            GH_Structure<GH_String> target_struct1 = new GH_Structure<GH_String>();
-            GH_Structure<GH_Number> target_struct2 = new GH_Structure<GH_Number>();
-            GH_Structure<GH_Number> target_struct3 = new GH_Structure<GH_Number>();
+            GH_Structure<GH_String> target_layer_names = new GH_Structure<GH_String>();
+            GH_Structure<GH_Number> target_kernels = new GH_Structure<GH_Number>();
+            GH_Structure<GH_Number> target_biases = new GH_Structure<GH_Number>();
             // Iterates this copy's layer count but reads the source's variables, so both networks
             // must have matching layer lists.
             for (int i = 0; i < nns.Length; i++)
@@ -110,15 +110,15 @@ namespace Pug.Agents
                 for (int j = 0; j < nns[i].Layers.Count; j++)
                 {
                     GH_Path path = new GH_Path(i, j);
-                    target_struct1.EnsurePath(path);
-                    target_struct2.EnsurePath(path);
-                    target_struct3.EnsurePath(path);
-                    target_struct1.Append(new GH_String(nns[i].Layers[j].Name));
+                    target_layer_names.EnsurePath(path);
+                    target_kernels.EnsurePath(path);
+                    target_biases.EnsurePath(path);
+                    target_layer_names.Append(new GH_String(nns[i].Layers[j].Name));
 
                     if (nns[i].Layers[j].TrainableVariables.Count == 2)
                     {
-                        target_struct2.AppendRange(((Tensorflow.Tensor)target_nns[i].Layers[j].TrainableVariables[0].numpy()).ToArray<float>().Select(x => new GH_Number(x)));
-                        target_struct3.AppendRange(((Tensorflow.Tensor)target_nns[i].Layers[j].TrainableVariables[1].numpy()).ToArray<float>().Select(x => new GH_Number(x)));
+                        target_kernels.AppendRange(((Tensorflow.Tensor)target_nns[i].Layers[j].TrainableVariables[0].numpy()).ToArray<float>().Select(x => new GH_Number(x)));
+                        target_biases.AppendRange(((Tensorflow.Tensor)target_nns[i].Layers[j].TrainableVariables[1].numpy()).ToArray<float>().Select(x => new GH_Number(x)));
                     }
 
                 }
@@ -295,10 +295,8 @@ namespace Pug.Agents
         public List<double> Train(NDArray x_train, NDArray y_train, int batch_size = 64,
            int epochs = 2, float validation_split = 0.2f)
         {
-            NDArray y = null;
-
             // Flattens labels to one value per sample, so a label array shaped (N, 1) becomes (N).
-            y = y_train.reshape((int)((Tensorflow.Tensor)y_train).dims[0]);
+            NDArray y = y_train.reshape((int)((Tensorflow.Tensor)y_train).dims[0]);
 
             List<double> losses = new List<double>();
             // Per-epoch losses are collected into losses through the ref argument.

@@ -126,12 +126,11 @@ namespace Pug.Agents
         public int GetAction(NDArray state,double epsilon)
         {
             int action=0;
-            Random rnd = random;
             // Exploration draws a whole percent, so epsilon acts in steps of 0.01; epsilon 0
             // always exploits and epsilon 1 or more always explores.
-            if(rnd.Next(0,100)/100.0 < epsilon)
+            if(random.Next(0,100)/100.0 < epsilon)
             {
-                action = rnd.Next(0,number_actions);
+                action = random.Next(0,number_actions);
             }
             else
             {

@@ -72,15 +72,13 @@ namespace Pug.Agents
         public int GetAction(NDArray state, double epsilon) 
         {
             int action = 0;
-            Random random = generator;
-
-            // random.Next(0,100)/100.0 yields steps of 0.01 in [0, 0.99], so epsilon 0 never
+            // generator.Next(0,100)/100.0 yields steps of 0.01 in [0, 0.99], so epsilon 0 never
             // explores and epsilon 1 or more always explores.
-            if((random.Next(0,100) / 100.0) < epsilon)
+            if((generator.Next(0,100) / 100.0) < epsilon)
             {
                 // number_actions is set by CreateModel, so with output_size 4 the random action is
                 // one of 0..3.
-                action = random.Next(0, number_actions);
+                action = generator.Next(0, number_actions);
             }
             else
             {

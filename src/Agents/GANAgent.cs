@@ -256,7 +256,7 @@ namespace Pug.Agents
                 // one minibatch, not a pass over the data.
                 NDArray random_array = np.random.randint(0, (int)x_train.shape[0], batch_size, TF_DataType.TF_INT32);
                 NDArray images = x_train[random_array];
-                Tensorflow.Tensor loss;
+                Tensorflow.Tensor gen_loss;
                 Tensorflow.Tensor real_loss;
                 Tensorflow.Tensor fake_loss;
                 float loss_real;
@@ -266,7 +266,7 @@ namespace Pug.Agents
 
                 // The tape is persistent because two gradients, one for the discriminator and one
                 // for the generator, are taken from the same forward pass.
-                using (var gt=tf.GradientTape(true))
+                using (var tape=tf.GradientTape(true))
                 {
                     var noise = np.random.normal(0.0f, 1.0f, new int[] { batch_size, LatentDim });
                     noise = noise.astype(np.float32);
@@ -279,21 +279,21 @@ namespace Pug.Agents
                     fake_loss = BinaryCrossentropy(fake_output, tf.zeros_like(fake_output, TF_DataType.TF_FLOAT));
                     // The generator loss scores the same fake outputs against label 1, so the
                     // generator is rewarded for fooling the discriminator.
-                    loss = BinaryCrossentropy(fake_output, tf.ones_like(fake_output, TF_DataType.TF_FLOAT));
+                    gen_loss = BinaryCrossentropy(fake_output, tf.ones_like(fake_output, TF_DataType.TF_FLOAT));
                     var disc_loss = real_loss + fake_loss;
 
                     // optimizer backpropagation
-                    var gradients = gt.gradient(disc_loss, Discriminator.Model.TrainableVariables);
+                    var gradients = tape.gradient(disc_loss, Discriminator.Model.TrainableVariables);
                     Discriminator.Optimizer.apply_gradients(zip(gradients, Discriminator.Model.TrainableVariables.Select(x => x as ResourceVariable)));
                     // Generator gradients use the forward pass recorded before the discriminator
                     // was updated, so both updates see the same discriminator weights.
-                    gradients = gt.gradient(loss, Generator.Model.TrainableVariables);
+                    gradients = tape.gradient(gen_loss, Generator.Model.TrainableVariables);
                     Generator.Optimizer.apply_gradients(zip(gradients, Generator.Model.TrainableVariables.Select(x => x as ResourceVariable)));
 
                     loss_real = (float)tf.reduce_mean(real_loss).numpy();
                     loss_fake = (float)tf.reduce_mean(fake_loss).numpy();
                     loss_disc = (float)tf.reduce_mean(disc_loss).numpy();
-                    loss_gen = (float)tf.reduce_mean(loss).numpy();
+                    loss_gen = (float)tf.reduce_mean(gen_loss).numpy();
                     print($"Step {step+1} - Discriminator Loss: {loss_disc} (Real: {loss_real} + Fake: {loss_fake}) Generator Loss: {loss_gen}");
 
                     loss_generator.Add(loss_gen);
@@ -321,14 +321,14 @@ namespace Pug.Agents
         }
         Tensorflow.Tensor BinaryCrossentropy(Tensorflow.Tensor x,Tensorflow.Tensor y)
         {
-            var batch_size= tf.reduce_prod(tf.shape(x, out_type: TF_DataType.TF_INT32));
-            var cast_batch_size= tf.cast(batch_size,dtype:TF_DataType.TF_FLOAT);
+            var element_count= tf.reduce_prod(tf.shape(x, out_type: TF_DataType.TF_INT32));
+            var cast_element_count= tf.cast(element_count,dtype:TF_DataType.TF_FLOAT);
             // Outputs are clipped to [1e-6, 1 - 1e-6] so neither log term reaches log(0).
             x = tf.clip_by_value(x, 1e-6f, 1.0f - 1e-6f);
             var binary_entropy=y*tf.log(x)+(1-y)*tf.log(1-x);
             // Dividing by the element count of x turns the summed entropy into a mean over every
             // output value.
-            return -1.0f/ cast_batch_size * tf.reduce_sum(binary_entropy);
+            return -1.0f/ cast_element_count * tf.reduce_sum(binary_entropy);
         }
         public NDArray Predict()
         {
@@ -345,8 +345,7 @@ namespace Pug.Agents
             var input_array = input_tensor.Array;
             // Input is flattened to one row per batch item, with GetSize() values in each row.
             input_array =input_array.reshape((input_tensor.BatchDim,input_tensor.GetSize()));
-            var output_tensor = TrainedGeneratorModels[step].Apply(input_array).numpy();
-            return output_tensor;
+            return TrainedGeneratorModels[step].Apply(input_array).numpy();
         }
 
         public override void Save(string path)

@@ -244,15 +244,13 @@ namespace Pug.Agents
         public List<double> Train(NDArray x_train, NDArray y_train, int batch_size = 64, int epochs = 2, float validation_split = 0.2f)
         {
 
-            NDArray y_train1 = null;
-
             // Targets are reshaped to one column, so 100 values become shape (100, 1) to match the
             // single-unit output.
-            y_train1 = y_train.reshape(((int)y_train.dims[0], 1));
+            NDArray y = y_train.reshape(((int)y_train.dims[0], 1));
 
             List<double> loss = new List<double>();
 
-            NeuralNetwork.Model.fit(x_train, y_train1, ref loss, batch_size: batch_size, epochs: epochs,1, null, validation_split);
+            NeuralNetwork.Model.fit(x_train, y, ref loss, batch_size: batch_size, epochs: epochs,1, null, validation_split);
 
             return loss;
         }
@@ -309,14 +307,14 @@ namespace Pug.Agents
             }
 
             // Gives text like "4_16_8_1": input size, each hidden size, then output size.
-            string ou = InputSize.ToString() + "_";
+            string text = InputSize.ToString() + "_";
             for(int i = 0; i < HiddenUnits.Count; i++)
             {
-                ou = ou + HiddenUnits[i].ToString() + "_";
+                text = text + HiddenUnits[i].ToString() + "_";
             }
-            ou += OutputSize.ToString();
+            text += OutputSize.ToString();
 
-            return ou;
+            return text;
 
         }
 

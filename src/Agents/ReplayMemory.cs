@@ -74,7 +74,7 @@ namespace Pug.Agents
                 return null;
             }
 
-            //Step 1 - get random list of indexes
+            //get random list of indexes
             List<int> indexes = new List<int>();
             for (int i = 0; i < memory.Count; i++)  indexes.Add(i);
             // Seeded from the clock's ticks, cast to int, on each call.
