@@ -45,7 +45,7 @@ namespace Pug.GUI
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            List<double> List = new List<double>();
+            List<double> state = new List<double>();
 
             bool reset = false;
             // With no Reset value, the solve stops before any output is set.
@@ -65,12 +65,12 @@ namespace Pug.GUI
             // With Reset false the running episode goes on, and its current state is output.
             if (cp != null)
             {
-                List = Helper.numSharpNDArray_to_list(cp.state);
+                state = Helper.numSharpNDArray_to_list(cp.state);
             }
 
             // Before the first true Reset, cp is null and the outputs are empty.
             DA.SetData(0, cp);
-            DA.SetDataList(1, List);
+            DA.SetDataList(1, state);
 
         }
 

@@ -37,20 +37,20 @@ namespace Pug.GUI
         protected override void SolveInstance(IGH_DataAccess DA)
         {
        
-            GH_Pug gH_Pug = new GH_Pug();
-            if (!DA.GetData(0, ref gH_Pug))
+            GH_Pug env_goo = new GH_Pug();
+            if (!DA.GetData(0, ref env_goo))
             {
                 return;
             }
 
             // A missing value stops the solve instead of failing on the cast.
-            if (gH_Pug is null || gH_Pug.Value is null)
+            if (env_goo is null || env_goo.Value is null)
             {
                 return;
             }
 
             // The cast throws if Env holds anything other than a CartPoleEnv.
-            CartPoleEnv cp = (CartPoleEnv)gH_Pug.Value;
+            CartPoleEnv cp = (CartPoleEnv)env_goo.Value;
 
             // Renders the environment's current state field; this component does not advance the
             // simulation.

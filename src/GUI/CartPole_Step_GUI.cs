@@ -41,18 +41,18 @@ namespace Pug.GUI
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             
-            GH_Pug gH_Pug = new GH_Pug();
-            if(!DA.GetData(0, ref gH_Pug))
+            GH_Pug env_goo = new GH_Pug();
+            if(!DA.GetData(0, ref env_goo))
             {
                 return;
             }
 
-            if (gH_Pug is null || gH_Pug.Value is null)
+            if (env_goo is null || env_goo.Value is null)
             {
                 return;
             }
 
-            CartPoleEnv cp = (CartPoleEnv)gH_Pug.Value;
+            CartPoleEnv cp = (CartPoleEnv)env_goo.Value;
 
             var action = 0;
             if (!DA.GetData(1, ref action))

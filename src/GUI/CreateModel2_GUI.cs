@@ -132,9 +132,9 @@ namespace Pug.GUI
             // up along with the other's default.
             if (DA.GetData(4, ref beta1) | DA.GetData(5, ref beta2))
             {
-                // Index 0 is assumed to be Adam; betas with any other optimizer abort the solve
-                // and leave the output unset.
-                if (optimizerIndex != 0)
+                // Betas with any optimizer other than Adam abort the solve and leave the output
+                // unset.
+                if ((OptimizerType)optimizerIndex != OptimizerType.Adam)
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Parameters Beta only apply to Adam optimizer. ");
                     return;

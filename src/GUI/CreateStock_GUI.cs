@@ -30,7 +30,7 @@ namespace Pug.GUI
           : base("Create Stock", "Stock", "Creates a stock of building elements.",
                 "Pug", "5. Circularity")
         {
-            // The component is kept off the toolbar; it can still be found through its keywords.
+            // Hidden keeps the component's preview turned off on the canvas.
             Hidden = true;
         }
 

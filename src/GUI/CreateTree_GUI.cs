@@ -43,7 +43,6 @@ namespace Pug.GUI
             bool _reset = false;
             int n = 0;
             bool _si = false;
-            List<int> _state = new List<int>();
 
 
             // Each input is required; missing data ends the solve with no output.

@@ -36,26 +36,25 @@ namespace Pug.GUI
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            List<double> S = new List<double>();
             double epsilon = 0;
             int action = 0;
 
             // Get data
-            GH_Pug gH_Pug = new GH_Pug();
-            DA.GetData(0, ref gH_Pug);
+            GH_Pug agent_goo = new GH_Pug();
+            DA.GetData(0, ref agent_goo);
             // A cast, not an as: an input of another type throws here.
-            DQNAgent network = (DQNAgent)gH_Pug.Value;
+            DQNAgent agent = (DQNAgent)agent_goo.Value;
 
-            GH_Pug gH_Pug_S = new GH_Pug();
+            GH_Pug state_goo = new GH_Pug();
             // Non-short-circuit &, so every input is read. If the state or ε is missing, action 0
             // is still output.
-            if (network != null & DA.GetData(1, ref gH_Pug_S) & DA.GetData(2, ref epsilon))
+            if (agent != null & DA.GetData(1, ref state_goo) & DA.GetData(2, ref epsilon))
             {
                 // The state input must wrap a Tensor, or this cast throws.
-                var gH_Tensor = (Tensor)gH_Pug_S.Value;
-                Tensorflow.NumPy.NDArray state = gH_Tensor.Array;
-                action = network.GetAction(state, epsilon);
-            }else if(network == null)
+                var state_tensor = (Tensor)state_goo.Value;
+                Tensorflow.NumPy.NDArray state = state_tensor.Array;
+                action = agent.GetAction(state, epsilon);
+            }else if(agent == null)
             {
                 // Without an agent, no output is set at all, rather than a default action.
                 return;

@@ -43,24 +43,24 @@ namespace Pug.GUI
             int action = 0;
 
             // Get data
-            GH_Pug gH_Pug = new GH_Pug();
-            DA.GetData(0, ref gH_Pug);
+            GH_Pug agent_goo = new GH_Pug();
+            DA.GetData(0, ref agent_goo);
             // A cast, not an as: a value that is not a DQNAgent_OLD throws here.
-            DQNAgent_OLD network = (DQNAgent_OLD)gH_Pug.Value;
+            DQNAgent_OLD agent = (DQNAgent_OLD)agent_goo.Value;
             
             // Uses non-short-circuit &, so all three inputs are read even when the agent is
             // missing. Without an agent, or if the state or ε input fails to read, the action
             // stays 0.
-            if (network != null & DA.GetDataList(1, S) & DA.GetData(2, ref epsilon))
+            if (agent != null & DA.GetDataList(1, S) & DA.GetData(2, ref epsilon))
             {
                 // The agent works on float arrays, so each double state value is narrowed to
                 // float.
                 float[] state = S.Select(x => (float)x).ToArray();
-                action = network.GetAction(state, epsilon);
+                action = agent.GetAction(state, epsilon);
             }
 
             // Set data
-            DA.SetData(0, network);
+            DA.SetData(0, agent);
             DA.SetData(1, action);
         }
 

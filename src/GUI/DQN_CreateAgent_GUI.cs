@@ -157,12 +157,11 @@ namespace Pug.GUI
 
                     dqn_agent = new Agents.DQNAgent(input_size, hidden_size, output_size, "DQN");
                 }
-                message = "";
-                // The Path input is reused as the message string. Weights are loaded into the
-                // freshly built agent only when a path is given.
-                if (DA.GetData(5, ref message))
+                string path = "";
+                // Weights are loaded into the freshly built agent only when a path is given.
+                if (DA.GetData(5, ref path))
                 {
-                    dqn_agent.Load(message);
+                    dqn_agent.Load(path);
                 }
 
                 return;

@@ -50,8 +50,6 @@ namespace Pug.GUI
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            var state = new List<double>();
-
             int input = 0;
             // If any layer size is missing, the solve ends before an agent is built, and no output
             // is set.

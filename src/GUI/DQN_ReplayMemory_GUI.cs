@@ -205,10 +205,10 @@ namespace Pug.GUI
             // is reported as an error.
             if (DA.GetData(7, ref save) && save)
             {
-                message = "";
-                if (DA.GetData(8, ref message))
+                string path = "";
+                if (DA.GetData(8, ref path))
                 {
-                    agent.Save(message);
+                    agent.Save(path);
                 } else
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Some parameters missing to save file.");

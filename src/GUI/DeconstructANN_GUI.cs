@@ -42,10 +42,10 @@ namespace Pug.GUI
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            GH_Pug a = new GH_Pug();
-            if (!DA.GetData(0, ref a)) return;
-            if (a == null) return;
-            Agent agent = a.Value as Agent;
+            GH_Pug agent_goo = new GH_Pug();
+            if (!DA.GetData(0, ref agent_goo)) return;
+            if (agent_goo == null) return;
+            Agent agent = agent_goo.Value as Agent;
 
             if (agent == null)
             {

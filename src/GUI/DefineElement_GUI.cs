@@ -29,7 +29,7 @@ namespace Pug.GUI
           : base("Define Element", "Elem", "Defines a building elements.",
                 "Pug", "5. Circularity")
         {
-            // Hidden from the toolbar; it can still be found through the keywords below.
+            // Hidden keeps the component's preview turned off on the canvas.
             Hidden = true;
         }
 

@@ -53,8 +53,7 @@ namespace Pug.GUI
             if (!tree.SequenceIndependent || !tree.CheckIfExistingState(state))
             {
                 tree.CurrentNode.State = state;
-                GH_Structure<GH_Integer> untriedActionsGH = new GH_Structure<GH_Integer>();
-                DA.GetDataTree(2, out untriedActionsGH);
+                DA.GetDataTree(2, out GH_Structure<GH_Integer> untriedActionsGH);
                 tree.CurrentNode.UntriedActions = ToNestedList(untriedActionsGH);
 
                 bool terminalState = false;
@@ -152,9 +151,9 @@ namespace Pug.GUI
         private Stack<List<int>> ToNestedList(GH_Structure<GH_Integer> gh_tree)
         {
             List<List<int>> list = new List<List<int>>();
-            foreach (var path in gh_tree.Branches)
+            foreach (var branch in gh_tree.Branches)
             {
-                list.Add(path.Select(x => x.Value).ToList());
+                list.Add(branch.Select(x => x.Value).ToList());
             }
 
             return new Stack<List<int>>(list.ToArray());

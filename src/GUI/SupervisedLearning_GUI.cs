@@ -76,10 +76,10 @@ namespace Pug.GUI
                 {
                     // The sub-component reports its message through out parameters; an empty
                     // string means there is nothing to show.
-                    comp.SolveInstance(DA, out string message2, out GH_RuntimeMessageLevel level);
-                    if (message2 != "")
+                    comp.SolveInstance(DA, out string runtimeMessage, out GH_RuntimeMessageLevel level);
+                    if (runtimeMessage != "")
                     {
-                        AddRuntimeMessage(level, message2 + "It may cause errors.");
+                        AddRuntimeMessage(level, runtimeMessage + "It may cause errors.");
                     }
                     return;
                 }

@@ -53,16 +53,16 @@ namespace Pug.GUI
             Neural_Networks.Tensor tensor = input.Value as Neural_Networks.Tensor;
             // GetSize is taken as the element count of one batch entry; the slicing below depends
             // on that.
-            int shapeLength = tensor.GetSize();
+            int sampleSize = tensor.GetSize();
 
             if (tensor.Type == typeof(float))
             {
                 GH_Structure<GH_Number> values = new GH_Structure<GH_Number>();
 
                 // Flattens every batch into one list so each batch is a contiguous run of
-                // shapeLength values, e.g. shape [2,3] with batch 4 gives 24 floats and batch 2
+                // sampleSize values, e.g. shape [2,3] with batch 4 gives 24 floats and batch 2
                 // starts at index 12.
-                List<float> flat_array = ((float[])tensor.Array.reshape(shapeLength * tensor.BatchDim).ToMultiDimArray<float>()).ToList();
+                List<float> flat_array = ((float[])tensor.Array.reshape(sampleSize * tensor.BatchDim).ToMultiDimArray<float>()).ToList();
 
                 // When no batch index is supplied, every batch goes to its own branch {i} in a
                 // data tree; otherwise a single flat list is output.
@@ -72,7 +72,7 @@ namespace Pug.GUI
                     {
                         GH_Path path = new GH_Path(i);
                         values.EnsurePath(path);
-                        var sub_array = flat_array.GetRange(shapeLength * i, shapeLength);
+                        var sub_array = flat_array.GetRange(sampleSize * i, sampleSize);
                         values.AppendRange(sub_array.Select(x => new GH_Number(x)));
                     }
                     DA.SetDataTree(0, values);
@@ -86,7 +86,7 @@ namespace Pug.GUI
                         return;
                     }
 
-                    DA.SetDataList(0, flat_array.GetRange(shapeLength * batch, shapeLength).Select(x => new GH_Number(x)));
+                    DA.SetDataList(0, flat_array.GetRange(sampleSize * batch, sampleSize).Select(x => new GH_Number(x)));
                 }
             }
             else if (tensor.Type == typeof(byte))
@@ -95,7 +95,7 @@ namespace Pug.GUI
                 // type.
                 GH_Structure<GH_Integer> values = new GH_Structure<GH_Integer>();
 
-                List<byte> flat_array = tensor.Array.reshape(shapeLength * tensor.BatchDim).ToByteArray().ToList();
+                List<byte> flat_array = tensor.Array.reshape(sampleSize * tensor.BatchDim).ToByteArray().ToList();
 
                 if (!DA.GetData(1, ref batch))
                 {
@@ -103,7 +103,7 @@ namespace Pug.GUI
                     {
                         GH_Path path = new GH_Path(i);
                         values.EnsurePath(path);
-                        var sub_array = flat_array.GetRange(shapeLength * i, shapeLength);
+                        var sub_array = flat_array.GetRange(sampleSize * i, sampleSize);
                         values.AppendRange(sub_array.Select(x => new GH_Integer(x)));
                     }
                     DA.SetDataTree(0, values);
@@ -117,7 +117,7 @@ namespace Pug.GUI
                         return;
                     }
 
-                    DA.SetDataList(0, flat_array.GetRange(shapeLength * batch, shapeLength).Select(x => new GH_Integer(x)));
+                    DA.SetDataList(0, flat_array.GetRange(sampleSize * batch, sampleSize).Select(x => new GH_Integer(x)));
                 }
             }
 

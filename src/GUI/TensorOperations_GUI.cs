@@ -66,8 +66,8 @@ namespace Pug.GUI
 
 
         /// <summary>
-        /// Every operation takes the same inputs: a tensor and a list of numbers, and gives back
-        /// one tensor.
+        /// Every operation takes the same inputs: a tensor and a number, and gives back one
+        /// tensor.
         /// </summary>
         protected void Setup(EvaluationUnit unit)
         {

@@ -14,8 +14,6 @@ namespace Pug.GUI
     /// </summary>
     public class UpdateStockSteel_GUI : SubComponent
     {
-        private readonly object Runtimemessage;
-
         public override string name()
         {
             return "Steel";

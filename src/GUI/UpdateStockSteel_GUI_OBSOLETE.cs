@@ -11,8 +11,6 @@ namespace Pug.GUI
     /// </summary>
     public class UpdateStockSteel_GUI_OBSOLETE : SubComponent
     {
-        private readonly object Runtimemessage;
-
         /// <summary>
         /// Must equal the unit name used in registerEvaluationUnits, or the switcher throws
         /// "Invalid sub-component".

@@ -15,8 +15,6 @@ namespace Pug.GUI
     /// </summary>
     public class ValidElementsSteel_GUI : SubComponent
     {
-        private readonly object Runtimemessage;
-
         public override string name()
         {
             return "Steel";
@@ -53,20 +51,20 @@ namespace Pug.GUI
         public Dictionary<List<int>, double> GenerateSolutions(List<Member_Steel> members, Stock_Steel stock)
         {
             // Keys are fresh list instances, so lookups by an equal list will not find them.
-            Dictionary<List<int>, double> elements = new Dictionary<List<int>, double>();
+            Dictionary<List<int>, double> solutions = new Dictionary<List<int>, double>();
             int member_index = 0;
             // Members' ElementID is overwritten during the search; after it returns they hold the
             // last assignment tried.
-            GetValidElements(member_index, members.Count, ref elements, members, stock);
+            GetValidElements(member_index, members.Count, ref solutions, members, stock);
 
-            return elements;
+            return solutions;
         }
 
         /// <summary>
         /// Depth-first search: each level fixes one member, and the stock is modified in place and
         /// restored after every branch.
         /// </summary>
-        void GetValidElements(int member_index, int members_count, ref Dictionary<List<int>, double> dictionary_elements, List<Member_Steel> members, Stock_Steel stock)
+        void GetValidElements(int member_index, int members_count, ref Dictionary<List<int>, double> solutions, List<Member_Steel> members, Stock_Steel stock)
         {
             // If all members are compared, then we can close the recursive functions
             if (member_index == members_count)
@@ -75,7 +73,7 @@ namespace Pug.GUI
                 // Total relative weight is the sum of length times the element's relative weight,
                 // e.g. 2.0*5 + 3.0*4 = 22.
                 double total_rw = 0;
-                // All results are stored in dictionary_elements
+                // All results are stored in solutions
                 foreach (var member in members)
                 {
                     combnation.Add(member.ElementID);
@@ -84,12 +82,12 @@ namespace Pug.GUI
 
                 // If any member has no fitting element, no key is ever added and the dictionary
                 // stays empty.
-                dictionary_elements.Add(combnation, total_rw);
+                solutions.Add(combnation, total_rw);
 
                 return;
             }
 
-            List<int> elements_sizes = new List<int>();
+            List<int> fitting_elements = new List<int>();
             // Else we look for combinations for current member
             for (int i = 0; i < stock.Elements.Count; i++)
             {
@@ -98,27 +96,27 @@ namespace Pug.GUI
                 if (members[member_index].Length <= stock.Elements[i].AvailableLength
                     && members[member_index].CS <= stock.CroSecs.IndexOf(stock.Elements[i].CroSec))
                 {
-                    elements_sizes.Add(i);
+                    fitting_elements.Add(i);
                 }
             }
 
-            foreach (var elemt in elements_sizes)
+            foreach (var element_index in fitting_elements)
             {
                 // Saved so the length can be restored once this branch is done, letting sibling
                 // branches see the original stock.
-                double Current_member_AvailableLength = stock.Elements[elemt].AvailableLength;
+                double available_length = stock.Elements[element_index].AvailableLength;
 
-                members[member_index].ElementID = elemt;
+                members[member_index].ElementID = element_index;
                 // Using the length first lets later members share the same element only with what
                 // remains.
-                stock.Elements[elemt].Use(members[member_index].Length);
+                stock.Elements[element_index].Use(members[member_index].Length);
 
                 // Here the amount of used length changes
 
-                GetValidElements(member_index + 1, members_count, ref dictionary_elements, members, stock);
+                GetValidElements(member_index + 1, members_count, ref solutions, members, stock);
                 // Restore must follow the recursive call; without it the lengths used would carry
                 // into the next candidate.
-                stock.Elements[elemt].AvailableLength = Current_member_AvailableLength;
+                stock.Elements[element_index].AvailableLength = available_length;
             }
         }
 
